@@ -1,0 +1,21 @@
+using Elretra.PcmoverLoad.Contracts;
+using Elretra.Tools.Helpers.Wcf;
+using System;
+using System.Collections.Generic;
+
+namespace Elretra.PcmoverLoader.Infrastructure
+{
+    public class PcmoverLoaderServiceEndpoint : LlEndpoint
+    {
+        public PcmoverLoaderServiceEndpoint(IEnumerable<BindingFactory> factories) : base(factories)
+        {
+            BaseName = "pcmoverloaderservice";
+
+            Contract = new ContractInfo(typeof(IPcmoverLoaderService), "load", "v2.0056");
+
+            // Fixed net.tcp port, kept distinct from the UI endpoint's 29722 so both endpoints can
+            // listen on one host.
+            SetPort(Uri.UriSchemeNetTcp, 29724);
+        }
+    }
+}

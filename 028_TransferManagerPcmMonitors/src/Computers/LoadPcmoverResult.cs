@@ -1,0 +1,13 @@
+namespace TransferManager.PcmMonitors.Computers
+{
+    /// <summary>
+    /// Outcome of trying to make PCmover available on a computer.
+    /// </summary>
+    public enum LoadPcmoverResult
+    {
+        PcmoverAvailable,
+        CouldNotConnectToLoader,
+        LoadFailed,
+        EndpointNotFound
+    }
+}
