@@ -14,6 +14,13 @@ namespace Elretra.PcmoverLoad.Contracts
         CannotLoadService = 6,
         InvalidService = 7,
         CannotCreateServiceHost = 8,
-	    UnexpectedError = 9
+	    UnexpectedError = 9,
+
+        // Other names of the values above.
+        InvalidState = BadState,
+        ErrorStarting = LaunchError,
+        TimeOut = Timeout,
+        Exception = UnexpectedError,
+        UnknownError = UnexpectedError
     }
 }

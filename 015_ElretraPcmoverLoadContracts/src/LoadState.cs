@@ -8,6 +8,15 @@ namespace Elretra.PcmoverLoad.Contracts
         Unloading = 0,
         Unloaded = 1,
         Loading = 2,
-        Loaded = 3
+        Loaded = 3,
+        Failed = 4,
+        BlackoutPeriod = 5,
+        UploadingLoader = 6,
+        LoaderReady = 7,
+
+        // Other names of the values above.
+        NotLoaded = Unloaded,
+        NotRunning = Unloaded,
+        Transition = Loading
     }
 }

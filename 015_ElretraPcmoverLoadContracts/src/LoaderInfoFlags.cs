@@ -14,6 +14,16 @@ namespace Elretra.PcmoverLoad.Contracts
 		/// <summary>
 		/// Union of every optional flag; a new flag must be added here too.
 		/// </summary>
-		All = 0xF
+		All = 0xF,
+
+		// Other names of the values above.
+		SystemCreationTime = CreationTime,
+		SystemEnvVar = EnvironmentVariables,
+		GetFullInfo = All,
+
+		/// <summary>
+		/// What changes while a loader runs: only RebootPending.
+		/// </summary>
+		Refresh = RebootPending
 	}
 }
