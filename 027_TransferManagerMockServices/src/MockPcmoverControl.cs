@@ -17,7 +17,7 @@ namespace TransferManager.MockServices
     /// controller-only calls and answers them from the shared MockPcmoverService state with fixed
     /// data rather than a real migration engine.
     /// </summary>
-    public class MockPcmoverControl : MockPcmoverMonitor, IPcmoverControlConnection, IPcmoverController
+    public class MockPcmoverControl : MockPcmoverMonitor, IPcmoverControlConnection, IPcmoverController, IPcmoverControl
     {
         readonly IPcmoverControlCallback _controlCallback;
 
@@ -55,15 +55,14 @@ namespace TransferManager.MockServices
 
         public bool BecomeController(CallbackState controlCallbackState)
         {
-            // Only one session can hold control. This check runs before the lock, so two sessions
-            // that both see no controller can both go on and assign themselves, and the second
-            // assignment wins.
-            if (Service.ControlCallback != null)
-                return false;
             // The three controller fields are written together under ControllerLock so a reader
             // holding that lock sees a consistent callback, session and state.
             lock (Service.ControllerLock)
             {
+                // Only one session can hold control; the check is made under the lock, so of two
+                // sessions that ask at once only the first gets it.
+                if (Service.ControlCallback != null)
+                    return false;
                 Service.ControlCallback = _controlCallback;
                 Service.ControllerSession = _sessionId;
                 Service.ControlCallbackState = controlCallbackState;
@@ -293,9 +292,9 @@ namespace TransferManager.MockServices
                 Service.PublicProperties.Clear();
             }
 
-            // See comment under SetPublicProperty above
+            // See comment under SetPublicProperty above; a null value tells of the removal.
             foreach (var pair in clearedProperties)
-                Service.CallMonitorCallbacks(cb => cb.PublicPropertyChanged(pair.Key, pair.Value));
+                Service.CallMonitorCallbacks(cb => cb.PublicPropertyChanged(pair.Key, null));
         }
 
         public void SetProductCulture(string language, string country)
@@ -571,10 +570,9 @@ namespace TransferManager.MockServices
                 return null;
             }
 
-            // This dereferences NetworkTransferMethod, so it needs a method whose info has been
-            // set. A plain Network method is created with null info until
-            // SetNetworkTransferMethodInfo is called.
-            var currentSslInfo = new SslInfo {IsSecure = stm.NetworkTransferMethod.bSecure, State = SSLState.None};
+            // A plain Network method is created with null info until SetNetworkTransferMethodInfo
+            // is called, and is not secure.
+            var currentSslInfo = new SslInfo {IsSecure = stm.NetworkTransferMethod?.bSecure == true, State = SSLState.None};
             if (currentSslInfo.IsSecure)
             {
                 currentSslInfo.State = SSLState.Init;

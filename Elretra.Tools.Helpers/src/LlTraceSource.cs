@@ -73,6 +73,11 @@ namespace Elretra.Tools.Helpers
 
         public bool ShouldTrace(TraceEventType eventType) => Switch.ShouldTrace(eventType);
 
+        /// <summary>
+        /// Mono's TraceSource.TraceInformation(string) writes nothing, so it is traced here.
+        /// </summary>
+        public new void TraceInformation(string message) => TraceEvent(TraceEventType.Information, 0, message);
+
         public void TraceVerbose(string message) => TraceEvent(TraceEventType.Verbose, 0, message);
 
         public void TraceError(string message) => TraceEvent(TraceEventType.Error, 0, message);

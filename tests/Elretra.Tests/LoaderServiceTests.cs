@@ -50,6 +50,19 @@ namespace Elretra.Tests
         }
 
         [Fact]
+        public void LoadReportsTheExitCodeOfAnEngineThatEndsEarly()
+        {
+            using (new StandInProcess("PcmoverEngine.exe", 29728))
+            {
+                // A second engine cannot serve on the ports the first one holds, and says so.
+                var manager = new PcmoverLoadManager(new Notify());
+                Assert.Equal(LoadResult.CannotCreateServiceHost, manager.Load(".", null, null, "net.tcp"));
+                Assert.Equal(LoadState.NotLoaded, ((IPcmoverLoaderBase)manager).GetLoaderInfo(LoaderInfoFlags.Base).State);
+                Assert.Equal(LoadResult.InvalidState, manager.Unload());
+            }
+        }
+
+        [Fact]
         public void GetLoaderInfoFillsOnlyTheFlaggedGroups()
         {
             IPcmoverLoaderBase manager = new PcmoverLoadManager(new Notify()) { PcmoverPath = "/no/such/folder" };

@@ -1,0 +1,32 @@
+namespace Elretra.Pcmover.Contracts
+{
+    public class TransferMethodData
+    {
+        public int Handle { get; set; }
+    }
+
+    public class NetworkTransferMethodInfo
+    {
+        public bool bSecure { get; set; }
+    }
+
+    public class SslInfo
+    {
+        public bool IsSecure { get; set; }
+        public SSLState State { get; set; }
+        public bool IsCertificateValid { get; set; }
+        public byte[] PeerCertificate { get; set; }
+    }
+
+    public class FileTransferMethodInfo
+    {
+    }
+
+    public class ImageMapData
+    {
+    }
+
+    public class WinUpgradeTransferMethodInfo
+    {
+    }
+}
