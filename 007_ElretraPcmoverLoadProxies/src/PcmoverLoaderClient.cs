@@ -10,7 +10,7 @@ namespace Elretra.PcmoverLoad.Proxies
     /// from the loader surface unchanged to the caller.
     /// </summary>
     public class PcmoverLoaderClient<TChannel> :
-        ClientBase<TChannel>
+        ClientBase<TChannel>, IPcmoverLoaderBase
         where TChannel : class, IPcmoverLoaderBase
     {
         /// <summary>

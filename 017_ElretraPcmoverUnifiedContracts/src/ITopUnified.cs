@@ -17,7 +17,14 @@ namespace Elretra.PcmoverUnified.Contracts
         LoaderService = 1,
         LoaderUi = 2,
         Pcmover = 4,
-        Download = 8
+        Download = 8,
+
+        // Other names of the values above; Loader is either loader.
+        Loader = LoaderService | LoaderUi,
+        PcmoverControl = Pcmover,
+        Control = Pcmover,
+        DownloadControl = Download,
+        DownloadMonitor = Download
     }
 
     public interface ITopUnifiedCallback

@@ -53,14 +53,19 @@ namespace Elretra.Tools.Helpers.Wcf
         {
             foreach (var endpoint in Endpoints)
             {
+                endpoint.Host = NetworkHelper.LocalHostName;
                 foreach (var factory in endpoint.Factories.Where(f => BindingTypes.Contains(f.Type)))
                 {
                     try
                     {
+                        // The address names this machine, as discovery hands it on; the listener
+                        // is bound through localhost, which the host serves on every interface.
+                        var address = endpoint.GetUri(factory);
                         var serviceEndpoint = AddServiceEndpoint(
                             endpoint.Contract.ContractType,
                             factory.CreateBinding(endpoint.Parameters),
-                            endpoint.GetUri(factory));
+                            address,
+                            new UriBuilder(address) { Host = "localhost" }.Uri);
                         ConfigureEndpoint(serviceEndpoint);
                         Ts?.TraceInformation("Endpoint " + serviceEndpoint.Address);
                     }

@@ -20,7 +20,7 @@ namespace Elretra.PcmoverUnified.Service
     /// identity comes from the abstract session members, and all shared state lives in State, whose
     /// managers must handle concurrent callers.
     /// </summary>
-    [ServiceBehavior(Namespace = "http://contracts.example/services/unifiedcontracts/v2.0056",
+    [ServiceBehavior(Namespace = "http://pcmover.example/services/unifiedcontracts/v2.0056",
         InstanceContextMode = InstanceContextMode.Single,
         ConcurrencyMode = ConcurrencyMode.Multiple,
         IncludeExceptionDetailInFaults = true)]
@@ -170,9 +170,18 @@ namespace Elretra.PcmoverUnified.Service
                 return false;
             }
 
-            if (DownloadServiceController.BecomeController(controlCallbackState))
+            try
             {
-                return true;
+                if (DownloadServiceController.BecomeController(controlCallbackState))
+                {
+                    return true;
+                }
+            }
+            catch
+            {
+                // A service that cannot be reached refuses too, so the local claim goes.
+                DownloadCcm.StopBeingController();
+                throw;
             }
 
             // Reached only after the local manager accepted the caller, so the local claim is
@@ -304,9 +313,18 @@ namespace Elretra.PcmoverUnified.Service
                 return false;
             }
 
-            if (PcmoverServiceController.BecomeController(controlCallbackState))
+            try
             {
-                return true;
+                if (PcmoverServiceController.BecomeController(controlCallbackState))
+                {
+                    return true;
+                }
+            }
+            catch
+            {
+                // A service that cannot be reached refuses too, so the local claim goes.
+                PcmoverCcm.StopBeingController();
+                throw;
             }
 
             // Reached only after the local manager accepted the caller, so the local claim is

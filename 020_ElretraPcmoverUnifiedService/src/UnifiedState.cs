@@ -29,7 +29,9 @@ namespace Elretra.PcmoverUnified.Service
             {
                 lock (_connectionChangeLock)
                 {
-                    if (_downloadEndpoint != value)
+                    // Compares addresses, not objects, so rediscovering the same download service
+                    // does not drop a working connection.
+                    if (_downloadEndpoint?.Address != value?.Address)
                     {
                         var oldEndpoint = _downloadEndpoint;
                         _downloadEndpoint = value;
@@ -324,7 +326,8 @@ namespace Elretra.PcmoverUnified.Service
             {
                 lock (_connectionChangeLock)
                 {
-                    if (_pcmoverEndpoint != value)
+                    // Compares addresses, not objects, as for the download service.
+                    if (_pcmoverEndpoint?.Address != value?.Address)
                     {
                         var oldEndpoint = _pcmoverEndpoint;
                         _pcmoverEndpoint = value;
@@ -568,7 +571,8 @@ namespace Elretra.PcmoverUnified.Service
                 {
                     RemoveLoaderUiEndpoint(uea.Address);
                 }
-                else if (uea.Address.Uri.Scheme == Uri.UriSchemeNetPipe)
+                else if (uea.Address.Uri.Scheme == Uri.UriSchemeNetPipe &&
+                    new[] { LoaderServiceEndpoint, PcmoverEndpoint, DownloadEndpoint }.Any(e => e?.Address == uea.Address))
                 {
                     SetEndpoint(uea.Type, null);
                 }

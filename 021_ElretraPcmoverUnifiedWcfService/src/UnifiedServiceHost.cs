@@ -15,7 +15,7 @@ namespace Elretra.PcmoverUnified.WcfService
         public UnifiedServiceHost(object singletonInstance, LlTraceSource ts, AzureWCFRelay azureWcfRelay = null)
             : base(singletonInstance, ts, azureWcfRelay)
         {
-            ContractNamespace = "http://services.example/services/unifiedcontracts/v2.0056";
+            ContractNamespace = "http://pcmover.example/services/unifiedcontracts/v2.0056";
 
             // The endpoint builds its bindings from the relay held by Support, which may differ
             // from the azureWcfRelay argument.

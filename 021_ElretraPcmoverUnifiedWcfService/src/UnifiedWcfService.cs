@@ -44,7 +44,7 @@ namespace Elretra.PcmoverUnified.WcfService
 
         public void OnStart()
         {
-            Ts.TraceInformation("PCmover Unified contracts namespace = http://services.example/services/unifiedcontracts/v2.0056");
+            Ts.TraceInformation("PCmover Unified contracts namespace = http://pcmover.example/services/unifiedcontracts/v2.0056");
         }
 
         public void OnStop()

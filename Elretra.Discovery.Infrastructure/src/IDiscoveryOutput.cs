@@ -1,4 +1,5 @@
 using System.ServiceModel;
+using System.ServiceModel.Discovery;
 using Elretra.Tools.Helpers;
 
 namespace Elretra.Discovery.Infrastructure
@@ -17,5 +18,7 @@ namespace Elretra.Discovery.Infrastructure
         LlTraceSource Ts { get; }
 
         void FireEndpointChange(EndpointAddress address, DiscoveryEndpointChange change);
+
+        void FireEndpointChange(EndpointDiscoveryMetadata metadata, DiscoveryEndpointChange change);
     }
 }

@@ -16,18 +16,19 @@ namespace Elretra.Download.Contracts
     [ServiceContract(Namespace = ContractConstants.Namespace, CallbackContract = typeof(IDownloadMonitorCallback))]
     public interface IDownloadMonitor : IDownloadQuery
     {
-        [OperationContract] void ConfigureMonitorCallbacks(CallbackState monitorCallbackState);
+        [OperationContract(Name = "ConfigureDownloadMonitorCallbacks")] void ConfigureMonitorCallbacks(CallbackState monitorCallbackState);
     }
 
     /// <summary>
-    /// Drives the download manager; one session at a time is its controller.
+    /// Drives the download manager; one session at a time is its controller. The operations that
+    /// the engine's contracts also have are named apart, so that one contract can hold both.
     /// </summary>
     [ServiceContract(Namespace = ContractConstants.Namespace, CallbackContract = typeof(IDownloadControlCallback))]
     public interface IDownloadControl : IDownloadMonitor
     {
-        [OperationContract] bool BecomeController(CallbackState controlCallbackState);
-        [OperationContract] void ConfigureControlCallbacks(CallbackState controlCallbackState);
-        [OperationContract] void StopBeingController();
+        [OperationContract(Name = "BecomeDownloadController")] bool BecomeController(CallbackState controlCallbackState);
+        [OperationContract(Name = "ConfigureDownloadControlCallbacks")] void ConfigureControlCallbacks(CallbackState controlCallbackState);
+        [OperationContract(Name = "StopBeingDownloadController")] void StopBeingController();
         [OperationContract] void CancelPackage(string Id);
         [OperationContract] ObservableCollection<DownloadPackage> GetDownloadPackages();
         [OperationContract] void PerformPendingReboot();
