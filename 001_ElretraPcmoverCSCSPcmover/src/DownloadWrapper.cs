@@ -110,7 +110,8 @@ namespace Elretra.Pcmover.CSCS.Pcmover
         {
             try
             {
-                if (this.HasControlInterface)
+                // A proxy that is no longer open is checked and replaced below.
+                if (this.HasControlInterface && this.ControlProxy.State == CommunicationState.Opened)
                 {
                     this._moduleInstance.RunCustomFunction(callback, true, "Already connected");
                     return true;
@@ -173,6 +174,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
                 endpoint.Uri = endpointAddress.Uri;
 
                 ControlProxy = new DownloadControlClient(context, endpoint.Binding, endpoint.EndpointAddress);
+                ControlProxy.Open();
             }
             catch (Exception e)
             {

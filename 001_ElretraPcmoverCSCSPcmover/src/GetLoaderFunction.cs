@@ -9,10 +9,10 @@ namespace Elretra.Pcmover.CSCS.Pcmover
         /// </summary>
         private bool _isService;
 
-        public GetLoaderFunction(PcmoverModuleInstance moduleInstance, bool isService)
+        public GetLoaderFunction(PcmoverModuleInstance moduleInstance, bool isLoaderService)
             : base(moduleInstance)
         {
-            _isService = isService;
+            _isService = isLoaderService;
         }
 
         /// <summary>

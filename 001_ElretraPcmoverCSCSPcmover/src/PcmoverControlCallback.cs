@@ -396,9 +396,6 @@ namespace Elretra.Pcmover.CSCS.Pcmover
             {
                 InterpreterInstance.Run(callback, new List<Variable>() { new Variable(replyHandle), new Variable(msg), new Variable((long)nType), new Variable((long)nIDHelp), new Variable(nDefault) });
             }
-            // Reached on both paths, so nDefault is sent again after the first default reply or
-            // after the script handler has run.
-            ControlInterface.SendCallbackReply(replyHandle, nDefault);
         }
 
         /// <summary>

@@ -39,7 +39,10 @@ namespace TransferManager.MockServices
 
         public IPcmoverMonitor MonitorInterface => IsOpen ? this : null;
 
-        protected bool IsPcmoverInitialized => Service.InitData != null;
+        /// <summary>
+        /// True once InitPcmoverApp ended, until the engine shuts down.
+        /// </summary>
+        protected bool IsPcmoverInitialized => Service.State == PcmoverState.Ready || Service.State == PcmoverState.Running;
 
         protected ServiceMachine GetServiceMachine(int machineHandle) => Service.Machines.Get(machineHandle);
 

@@ -134,6 +134,28 @@ namespace TransferManager.MockServices
             }
         }
 
+        /// <summary>
+        /// Prompts the controller and waits for its SendCallbackReply; with no controller to ask,
+        /// or no answer within ten minutes, the default reply stands.
+        /// </summary>
+        public int AskController(Func<int, Action<IPcmoverControlCallback>> prompt, int defaultReply)
+        {
+            if (ControlCallback == null || ControlCallbackState != CallbackState.Enable)
+                return defaultReply;
+
+            var reply = new CallbackReply(this, prompt);
+            reply.Handle = CallbackReplies.Add(reply);
+            try
+            {
+                reply.Refresh();
+                return reply.Result.Wait(TimeSpan.FromMinutes(10)) ? reply.Result.Result : defaultReply;
+            }
+            finally
+            {
+                CallbackReplies.Delete(reply.Handle);
+            }
+        }
+
         private void NotifyStatusChanged()
         {
             var status = Status;

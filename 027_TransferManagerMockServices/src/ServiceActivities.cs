@@ -45,10 +45,21 @@ namespace TransferManager.MockServices
             _stop?.Cancel();
         }
 
+        /// <summary>
+        /// Runs before the work; false ends the activity as failed.
+        /// </summary>
+        protected virtual bool Prepare() => true;
+
         private async Task Run(CancellationToken token)
         {
             try
             {
+                if (!Prepare())
+                {
+                    End(ActivityState.Failure);
+                    return;
+                }
+
                 for (var percentage = 0; percentage <= 100; percentage += 25)
                 {
                     token.ThrowIfCancellationRequested();
@@ -140,6 +151,13 @@ namespace TransferManager.MockServices
             : base(service, ActivityType.GetSnapshot, new[] { transferMethod })
         {
         }
+
+        /// <summary>
+        /// The snapshot is taken once the controller answers OK (1) to its message box; Cancel (2)
+        /// ends the activity.
+        /// </summary>
+        protected override bool Prepare() =>
+            Service.AskController(reply => cb => cb.UiMessageBox(reply, "Start PCmover on the other computer, then choose OK.", 1, 0, 1), 1) == 1;
     }
 
     public class BuildChangeListsServiceActivity : TransferMethodsServiceActivity

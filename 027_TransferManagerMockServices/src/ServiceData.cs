@@ -113,22 +113,24 @@ namespace TransferManager.MockServices
     public class CallbackReply
     {
         private readonly MockPcmoverService _service;
-        private readonly Action<IPcmoverControlCallback> _prompt;
+        private readonly Func<int, Action<IPcmoverControlCallback>> _prompt;
         private readonly TaskCompletionSource<int> _result = new TaskCompletionSource<int>();
 
-        public CallbackReply(MockPcmoverService service, Action<IPcmoverControlCallback> prompt)
+        public CallbackReply(MockPcmoverService service, Func<int, Action<IPcmoverControlCallback>> prompt)
         {
             _service = service;
             _prompt = prompt;
         }
+
+        public int Handle { get; internal set; }
 
         public Task<int> Result => _result.Task;
 
         public void SetResult(int result) => _result.TrySetResult(result);
 
         /// <summary>
-        /// Asks again, whoever is controller now.
+        /// Asks, or asks again, whoever is controller now.
         /// </summary>
-        public void Refresh() => _service.CallControlCallback(_prompt);
+        public void Refresh() => _service.CallControlCallback(_prompt(Handle));
     }
 }

@@ -65,7 +65,8 @@ namespace Elretra.Pcmover.Contracts
         [OperationContract] bool Reboot(uint delay);
         [OperationContract] bool RefreshNetworkAdapters();
         [OperationContract] TestResultData RunTest(TestParameterData p);
-        [OperationContract] void SendCallbackReply(int replyHandle, int reply);
+        // One-way, as the controller answers from inside the prompt's callback.
+        [OperationContract(IsOneWay = true)] void SendCallbackReply(int replyHandle, int reply);
         [OperationContract] void SetControllerProperty(string key, string value);
         [OperationContract] void SetEngineLogData(EngineLogData data);
         [OperationContract] bool SetFileTransferMethodInfo(int fileTransferMethodHandle, FileTransferMethodInfo info);

@@ -41,6 +41,7 @@ namespace Elretra.Tests
                 var activity = controller.CreateGetSnapshotActivity(transferMethod);
                 events.WaitFor<Tuple<ActivityInfo, MonitorChangeType>>(a => a.Item1.Handle == activity.Handle && a.Item2 == MonitorChangeType.Created);
                 controller.StartActivity(activity.Handle);
+                controller.SendCallbackReply(events.WaitFor<int>(reply => true), 1);
                 events.WaitFor<Tuple<ActivityInfo, MonitorChangeType>>(a => a.Item1.Handle == activity.Handle && a.Item1.State == ActivityState.Success);
 
                 var other = Connect(new EngineCallback());
@@ -101,7 +102,7 @@ namespace Elretra.Tests
             Assert.Equal(ActivityState.CreationFailed, early.State);
             Assert.Equal((int)CreationFailedReason.NotInitialized, early.FailureReason);
 
-            service.InitData = new InitPcmoverData();
+            service.State = PcmoverState.Ready;
             var network = controller.CreateTransferMethod(TransferMethodType.Network);
             Assert.NotEqual(0, controller.CreateDiscoveryActivity(new[] { network }, 10, "id").Handle);
             var again = controller.CreateDiscoveryActivity(new[] { network }, 10, "id");
