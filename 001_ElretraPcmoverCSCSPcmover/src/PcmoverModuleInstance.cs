@@ -24,6 +24,8 @@ namespace Elretra.Pcmover.CSCS.Pcmover
             interpreter.RegisterFunction("GetLoaderUi", new GetLoaderFunction(this, isLoaderService: false));
             interpreter.RegisterFunction("GetDownload", new GetDownloadFunction(this));
             interpreter.RegisterFunction("GetUnified", new GetUnifiedFunction(this));
+            interpreter.RegisterFunction("ToXml", new ToXmlFunction());
+            interpreter.RegisterFunction("FromXml", new FromXmlFunction());
         }
 
         #endregion

@@ -24,7 +24,8 @@ namespace Elretra.Pcmover.CSCS.WmiProvider
     {
       _ts = ts;
       InterpreterInstance = interpreter;
-      Timeout = TimeSpan.FromSeconds(timeout);
+      // -1 seconds means no timeout.
+      Timeout = timeout == -1 ? System.Threading.Timeout.InfiniteTimeSpan : TimeSpan.FromSeconds(timeout);
       InterpreterId = Guid.NewGuid().ToString();
       EventId = Guid.NewGuid().ToString();
 
