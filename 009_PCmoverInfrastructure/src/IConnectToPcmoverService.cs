@@ -11,6 +11,6 @@ namespace PCmover.Infrastructure
         /// <summary>
         /// Callback receives engine events; endpoint selects which engine instance.
         /// </summary>
-        IPcmoverControl ConnectToControl(EndpointAddress endpointAddress, IPcmoverControlCallback callback);
+        IPcmoverControl ConnectToPcmoverControl(EndpointAddress endpointAddress, IPcmoverControlCallback callback);
     }
 }

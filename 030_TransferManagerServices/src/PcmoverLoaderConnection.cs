@@ -4,7 +4,6 @@ using System.ServiceModel;
 using Elretra.PcmoverLoad.Contracts;
 using Elretra.PcmoverLoad.Proxies;
 using Elretra.PcmoverLoader.Infrastructure;
-using Elretra.PcmoverLoader.Contracts;
 using Elretra.Pcmover.ScriptApi.Loader;
 using Elretra.Tools.Helpers;
 using Elretra.Tools.Helpers.Wcf;

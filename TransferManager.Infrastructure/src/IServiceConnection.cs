@@ -1,5 +1,8 @@
 using System;
+using Elretra.Download.Contracts;
 using Elretra.Pcmover.Contracts;
+using Elretra.PcmoverLoad.Contracts;
+using Elretra.PcmoverUnified.Contracts;
 
 namespace TransferManager.Infrastructure
 {
@@ -26,5 +29,27 @@ namespace TransferManager.Infrastructure
     public interface IPcmoverControlConnection : IPcmoverMonitorConnection
     {
         IPcmoverControl ControlInterface { get; }
+    }
+
+    public interface IPcmoverLoaderConnection : IServiceConnection
+    {
+        IPcmoverLoaderBase LoaderInterface { get; }
+    }
+
+    public interface IDownloadQueryConnection : IServiceConnection
+    {
+        IDownloadQuery QueryInterface { get; }
+    }
+
+    public interface IDownloadMonitorConnection : IDownloadQueryConnection
+    {
+        IDownloadMonitor MonitorInterface { get; }
+    }
+
+    public interface IPcmoverUnifiedConnection : IServiceConnection
+    {
+        IPcmoverUnified UnifiedInterface { get; }
+
+        string HostName { get; }
     }
 }
