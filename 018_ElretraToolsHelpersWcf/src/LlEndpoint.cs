@@ -50,7 +50,7 @@ namespace Elretra.Tools.Helpers.Wcf
         }
 
         /// <summary>
-        /// The address for the current binding's scheme, or null with no binding.
+        /// The address for the current binding's scheme, or null with no binding or no valid host.
         /// </summary>
         public Uri Uri
         {
@@ -76,6 +76,8 @@ namespace Elretra.Tools.Helpers.Wcf
 
         public Uri GetUri(BindingFactory factory)
         {
+            if (Uri.CheckHostName(Host) == UriHostNameType.Unknown)
+                return null;
             var properties = factory.GetUriProperties();
             properties.Host = Host;
             properties.Port = _port != -1 ? _port : GetPort(factory.Scheme);

@@ -74,6 +74,26 @@ namespace TransferManager.Infrastructure.PcmServiceEvents
     {
     }
 
+    /// <summary>
+    /// An activity's progress as its engine reported it.
+    /// </summary>
+    public class ActivityProgressInfo
+    {
+        public ActivityProgressInfo(ActivityInfo activityInfo, ProgressInfo progressInfo)
+        {
+            ActivityInfo = activityInfo;
+            ProgressInfo = progressInfo;
+        }
+
+        public ActivityInfo ActivityInfo { get; }
+
+        public ProgressInfo ProgressInfo { get; }
+    }
+
+    public class MonitorProgress : PubSubEvent<ActivityProgressInfo>
+    {
+    }
+
     public class DownloadMonitorUpdateStatusInfo : PubSubEvent<DownloadStatusInfo>
     {
     }

@@ -28,7 +28,7 @@ namespace Elretra.Tests
             public void TimeToReboot() { }
         }
 
-        private static DownloadControlClient Connect(DownloadCallback callback)
+        internal static DownloadControlClient Connect(DownloadCallback callback)
         {
             var endpoint = new DownloadControlEndpoint(new ServiceBindingFactories_Framework());
             endpoint.Binding = endpoint.CreateBindingFromType(typeof(NetTcpBinding));

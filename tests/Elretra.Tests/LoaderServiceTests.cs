@@ -11,7 +11,7 @@ namespace Elretra.Tests
 {
     public class LoaderServiceTests
     {
-        private class Notify : IServiceNotify
+        internal class Notify : IServiceNotify
         {
             public void OnServiceStarted() { }
             public void OnServiceStopped() { }

@@ -8,6 +8,7 @@ using TransferManager.Infrastructure;
 using TransferManager.Infrastructure.DiscoveryEvents;
 using TransferManager.PcmMonitors;
 using TransferManager.PcmMonitors.Computers;
+using PcmMonitorEvents = TransferManager.PcmMonitors.PcmMonitorEvents;
 
 namespace TransferManager.Computers.AddedComputers
 {

@@ -10,9 +10,9 @@ namespace TransferManager.PcmMonitors.Computers
 
 		public static string GetDisplayName(string hostName, string machineName)
 		{
-			// When the names match ignoring case, the host name is shown alone; otherwise the
-			// result is "machine (host)".
-			if (string.Compare(machineName, hostName, ignoreCase: true) == 0) return hostName;
+			// When the names match ignoring case, or there is no machine name, the host name is
+			// shown alone; otherwise the result is "machine (host)".
+			if (string.IsNullOrEmpty(machineName) || string.Compare(machineName, hostName, ignoreCase: true) == 0) return hostName;
 			return machineName + " (" + hostName + ")";
 		}
 

@@ -8,6 +8,9 @@ namespace TransferManager.PcmMonitors.Computers
         PcmoverAvailable,
         CouldNotConnectToLoader,
         LoadFailed,
-        EndpointNotFound
+        EndpointNotFound,
+
+        // Another name of the value above.
+        Success = PcmoverAvailable
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Elretra.Pcmover.Contracts;
 using Prism.Events;
 using TransferManager.Infrastructure;
+using DiscoveryEvents = TransferManager.Infrastructure.DiscoveryEvents;
 using Elretra.Tools.Helpers;
 
 namespace TransferManager.PcmMonitors.Computers

@@ -11,7 +11,12 @@ namespace TransferManager.PcmMonitors.Computers
         {
             NotTried,
             Succeeded,
-            Failed
+            Failed,
+
+            // Other names of the values above.
+            Connected = Succeeded,
+            Disconnected = Failed,
+            NotConnected = Failed
         }
 
         public enum MonitorState

@@ -6,7 +6,7 @@ using System.Windows;
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Helpers;
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -178,7 +178,7 @@ namespace TransferManager.PcmMonitors.Computers
             var io = await Monitor.RebootAsync();
             // A successful reboot request shows nothing. Any other result is shown in a dialog
             // using its string form.
-            if (io.Result == RemoteCallResults.Success) return;
+            if (io.Result == IssueCommandsResult.Success) return;
             await WPFMessageBox.ShowDialogAsync(_container, _eventAggregator, $"Reboot error: {io}");
         }
         #endregion
@@ -277,13 +277,17 @@ namespace TransferManager.PcmMonitors.Computers
                             return Resources.StateNotLoaded;
                         case Elretra.PcmoverLoad.Contracts.LoadState.Unloading:
                             return Resources.StateUnloading;
+                        case Elretra.PcmoverLoad.Contracts.LoadState.NotLoaded:
+                            return Resources.StateNotLoaded;
                     }
                     break;
                 case PcmMonitorState.MonitorState.UsePcmoverState:
                     switch (Monitor.MonitorState.PcmoverState)
                     {
+                        case PcmoverState.NotStarted:
                         case PcmoverState.Idle:
                             return Resources.PCmoverStateIdle;
+                        case PcmoverState.Ready:
                         case PcmoverState.Running:
                             // The transfer state is wrapped in the CallbacksPending format while
                             // callbacks are outstanding, while no activity is running, or while a
@@ -303,6 +307,7 @@ namespace TransferManager.PcmMonitors.Computers
                             return Resources.PCmoverStateInitFailed;
                         case PcmoverState.ShuttingDown:
                             return Resources.PCmoverStateShuttingDown;
+                        case PcmoverState.Ended:
                         case PcmoverState.Termintated:
                             return Resources.PCmoverStateTerminated;
                         case PcmoverState.Rebooting:

@@ -4,6 +4,7 @@ using Elretra.Service.Contracts;
 using Elretra.Tools.Helpers;
 using Prism.Events;
 using TransferManager.Infrastructure;
+using PcmServiceEvents = TransferManager.Infrastructure.PcmServiceEvents;
 
 namespace TransferManager.PcmMonitors.Computers
 {

@@ -82,14 +82,14 @@ namespace TransferManager.PcmMonitors.Computers
         protected override async Task<bool> Connect()
         {
             var monitorCallback = new PcmoverMonitorCallback(PcmServiceEventAggregator, Ts);
-            // Only the monitor callback is supplied; this object receives contract change
+            // Only the monitor callbacks are supplied; this object receives contract change
             // notifications itself.
             _unifiedCallback = new PcmoverUnifiedCallback(
                 this,
                 null,    // No control callback in the monitor
                 monitorCallback,
                 null, // No download control callback in the monitor
-                null); // No download monitor callback in the monitor
+                new DownloadMonitorCallback(PcmServiceEventAggregator, Ts));
             _monitorConnection = await _mon.PcmoverWcf?.ConnectToUnifiedAsync(
                 MonitorEndpoint,
                 _unifiedCallback);

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using Elretra.Pcmover.Contracts;
+using Elretra.Tools.Helpers;
+
+namespace Elretra.Pcmover.ClientEngine
+{
+    /// <summary>
+    /// A client that drives one engine through its control interface.
+    /// </summary>
+    public abstract class PcmoverClientEngine<T> : IPcmoverClientEngine where T : IPcmoverControl
+    {
+        /// <summary>
+        /// The policy goes to the engine in pages of this many characters.
+        /// </summary>
+        private const int PolicyPageSize = 4096;
+
+        protected PcmoverClientEngine(LlTraceSource ts)
+        {
+            Ts = ts;
+        }
+
+        public LlTraceSource Ts { get; }
+
+        public string HostName { get; set; }
+
+        public T PcmoverControlProxy { get; set; }
+
+        public bool HasControlInterface => PcmoverControlProxy != null;
+
+        public T ControlInterface => PcmoverControlProxy;
+
+        IPcmoverControl IPcmoverClientEngine.ControlInterface => PcmoverControlProxy;
+
+        public ActivityClientCollection ActivityClients { get; } = new ActivityClientCollection();
+
+        public PcmoverServiceAnalysis ServiceData { get; set; }
+
+        public MachineData ThisMachine { get; set; }
+
+        /// <summary>
+        /// True when the engine was already past initialization, so its transfer goes on.
+        /// </summary>
+        public bool IsResuming { get; set; }
+
+        /// <summary>
+        /// Reads the engine's state; null when it can't be reached.
+        /// </summary>
+        public PcmoverServiceAnalysis GetPcmoverServiceData()
+        {
+            if (!HasControlInterface)
+                return null;
+            try
+            {
+                var control = ControlInterface;
+                var data = new PcmoverServiceAnalysis
+                {
+                    PcmoverInfo = control.GetPcmoverStatus(),
+                    ThisMachine = control.GetThisMachine(),
+                    Machines = control.GetAllMachineData()?.ToList() ?? new List<MachineData>(),
+                    Tasks = control.GetAllTaskData()?.ToList() ?? new List<PcmTaskData>(),
+                    TransferMethods = control.GetAllTransferMethodData()?.ToList() ?? new List<TransferMethodData>(),
+                    Activities = control.GetAllActivityInfo()?.ToList() ?? new List<ActivityInfo>(),
+                    PublicProperties = control.GetAllPublicProperties()?.ToDictionary(p => p.Key, p => p.Value) ?? new Dictionary<string, string>()
+                };
+                foreach (var activity in data.Activities)
+                {
+                    var machineHandle = control.GetActivityMachineHandle(activity.Handle);
+                    if (machineHandle != 0)
+                        data.ActivityMachineHandles[activity.Handle] = machineHandle;
+                }
+                return data;
+            }
+            catch (CommunicationException ex)
+            {
+                Ts.TraceException(ex, nameof(GetPcmoverServiceData));
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Sends the policy to the engine, page by page.
+        /// </summary>
+        public bool SetPolicy(string policy)
+        {
+            for (int start = 0; start == 0 || start < policy.Length; start += PolicyPageSize)
+            {
+                var page = policy.Substring(start, Math.Min(PolicyPageSize, policy.Length - start));
+                if (!ControlInterface.SetPolicy(page, policy.Length, start == 0, start + PolicyPageSize >= policy.Length))
+                    return false;
+            }
+            return true;
+        }
+    }
+}
