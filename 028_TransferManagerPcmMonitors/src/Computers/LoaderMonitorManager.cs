@@ -33,9 +33,9 @@ namespace TransferManager.PcmMonitors.Computers
 				} else {
 					loaderInfo = loaderInterface.GetLoaderInfo(LoaderInfoFlags.Refresh);
 					if (loaderInfo.IsService != currentInfo.IsService || loaderInfo.StartTime != currentInfo.StartTime) {
-						// The message lists the new value before the arrow and the old one after
+						// The message lists the old value before the arrow and the new one after
 						// it.
-						TraceInformation($"Loader machine info changed. IsService {loaderInfo.IsService} -> {currentInfo.IsService}, StartTime {loaderInfo.StartTime} -> {currentInfo.StartTime}");
+						TraceInformation($"Loader machine info changed. IsService {currentInfo.IsService} -> {loaderInfo.IsService}, StartTime {currentInfo.StartTime} -> {loaderInfo.StartTime}");
 						loaderInfo = loaderInterface.GetLoaderInfo(LoaderInfoFlags.GetFullInfo);
 						_mon.ThisMachineInfo = loaderInfo;
 					} else {

@@ -252,7 +252,12 @@ namespace TransferManager.PcmMonitors.Computers
         {
             if (pcmAddress.Type == PcmoverEndpointType.Unified)
             {
-                _unifiedMultiEndpoint.RemoveEndpoint(pcmAddress.Address);
+                if (_unifiedMultiEndpoint.RemoveEndpoint(pcmAddress.Address))
+                {
+                    RaisePropertyChanged(nameof(UnifiedEndpoint));
+                    RaisePropertyChanged(nameof(HasUnifiedEndpoint));
+                    RaisePropertyChanged(nameof(HasAny));
+                }
             }
             else
             {
