@@ -1,5 +1,5 @@
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure;
 using System;
 using System.Globalization;

@@ -13,7 +13,7 @@ using Elretra.Tools.Helpers;
 using Elretra.Pcmover.Edition;
 using Elretra.Pcmover.ClientEngine;
 using ClientEngineModule.Infrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 using PCmover.Infrastructure;
 using PCmover.Infrastructure.BrandUi;
 using PCmover.Infrastructure.Events;

@@ -19,9 +19,10 @@ using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Regions;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using Elretra.Tools.Popups;
+using PopupEvents = Elretra.Tools.Popups.PopupEvents;
 
 using TransferManager.Infrastructure;
 using TransferManager.Infrastructure.UiEvents;
@@ -481,8 +482,10 @@ namespace TransferManager.ViewModels
 
         private void OnSendComputerList()
         {
+            IsTransferListShown = config.UseTransferManager;
+            IsPolicyListShown = config.UsePolicyManager;
             _eventAggregator.GetEvent<PopulateComputerList>().Publish();
-            _eventAggregator.GetEvent<ShowServicesRegion>().Publish(true);
+            _eventAggregator.GetEvent<ShowServicesRegion>().Publish(config.UseTransferManager);
         }
 
         private void OnPolicyRequested(string path)
@@ -503,13 +506,13 @@ namespace TransferManager.ViewModels
             ShowConfigureTransferRegion = show;
             if(show)
             {
-                // Each side pane shares this width, so hiding any one of them collapses the column
-                // even if another pane's flag is still set.
+                // Each side pane shares this width, so hiding one of them collapses the column
+                // only when no other pane's flag is still set.
                 SecondWidth = new GridLength(350);
             }
             else
             {
-                SecondWidth = new GridLength(0);
+                SecondWidth = new GridLength(ShowConfigureTransferRegion || ShowPcmDetailRegion || ShowScriptRegion ? 350 : 0);
             }
         }
 
@@ -522,7 +525,7 @@ namespace TransferManager.ViewModels
             }
             else
             {
-                SecondWidth = new GridLength(0);
+                SecondWidth = new GridLength(ShowConfigureTransferRegion || ShowPcmDetailRegion || ShowScriptRegion ? 350 : 0);
             }
         }
 
@@ -535,7 +538,7 @@ namespace TransferManager.ViewModels
             }
             else
             {
-                SecondWidth = new GridLength(0);
+                SecondWidth = new GridLength(ShowConfigureTransferRegion || ShowPcmDetailRegion || ShowScriptRegion ? 350 : 0);
             }
         }
 
@@ -826,7 +829,7 @@ namespace TransferManager.ViewModels
             {
                 if (!string.IsNullOrEmpty(PolicyName.FilePath))
                 {
-                    filePath = PolicyName.FilePath;
+                    filePath = Path.GetDirectoryName(PolicyName.FilePath);
                 }
             }
             return new OpenFileDialog()

@@ -1,5 +1,8 @@
 using Prism.Modularity;
+using Prism.Regions;
 using TransferManager.Computers.AddedComputers;
+using TransferManager.Computers.ComputerList;
+using TransferManager.Infrastructure;
 using Unity;
 
 namespace TransferManager.Computers
@@ -14,11 +17,13 @@ namespace TransferManager.Computers
         }
 
         /// <summary>
-        /// The computers added by hand, one collection for the application, listening from now on.
+        /// The computers added by hand, one collection for the application, listening from now on;
+        /// and the list of computers in its region.
         /// </summary>
         public void Initialize()
         {
             _container.RegisterInstance(_container.Resolve<AddedComputerCollection>());
+            _container.Resolve<RegionManager>().RegisterViewWithRegion(RegionNames.ServicesRegion, () => _container.Resolve<ComputerListView>());
         }
     }
 }

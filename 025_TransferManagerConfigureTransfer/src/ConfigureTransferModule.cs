@@ -1,6 +1,6 @@
 using Prism.Modularity;
 using Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using TransferManager.Infrastructure;
 using TransferManager.ConfigureTransfer.Views;
 

@@ -1,5 +1,8 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Modularity;
+using Prism.Regions;
+using TransferManager.ControlTransfer.Views;
+using TransferManager.Infrastructure;
 using TransferManager.ControlTransfer.ViewModels;
 using TransferManager.PcmMonitors.Transfers;
 
@@ -19,6 +22,8 @@ namespace TransferManager.ControlTransfer
             // Each resolve of IDriveTransfer gets a new DriveTransfer, since no lifetime manager
             // is given to this registration.
             _container.RegisterType<IDriveTransfer, DriveTransfer>();
+            _container.RegisterInstance<ITransferCollection>(_container.Resolve<TransferCollection>());
+            _container.Resolve<RegionManager>().RegisterViewWithRegion(RegionNames.TransfersRegion, () => _container.Resolve<TransfersView>());
         }
 
     }

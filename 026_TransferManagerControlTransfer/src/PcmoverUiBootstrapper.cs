@@ -9,7 +9,8 @@ using TransferManager.ControlTransfer.Views;
 using Elretra.Tools;
 using TransferManager.Infrastructure;
 using TransferManager.Infrastructure.Prism;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Logging;
 using Prism.Regions;
 using PCmover.Infrastructure;
@@ -21,7 +22,7 @@ using Elretra.Tools.Popups.PopupEvents;
 using TransferManager.ControlTransfer.Properties;
 using Elretra.Tools.Helpers;
 using Elretra.Tools.Helpers.Wcf;
-using Microsoft.Practices.Unity.Utility;
+using Unity.Utility;
 using TransferManager.PcmMonitors.Computers;
 
 namespace TransferManager.ControlTransfer

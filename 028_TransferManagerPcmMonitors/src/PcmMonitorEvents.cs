@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using Prism.Events;
 using TransferManager.PcmMonitors.Computers;
+using TransferManager.PcmMonitors.Transfers;
 
 namespace TransferManager.PcmMonitors.PcmMonitorEvents
 {
@@ -41,6 +43,31 @@ namespace TransferManager.PcmMonitors.PcmMonitorEvents
     /// The computer's loader entered or left its blackout period.
     /// </summary>
     public class LoadStateChanged : PubSubEvent<PcmMonitor>
+    {
+    }
+
+    /// <summary>
+    /// The computers the user selected, and the policy they are set to transfer by.
+    /// </summary>
+    public class SelectedComputersInfo
+    {
+        public IList<PcmMonitor> Monitors { get; set; }
+
+        public string DefaultPolicyPath { get; set; }
+    }
+
+    public class SelectedComputersChanged : PubSubEvent<SelectedComputersInfo>
+    {
+    }
+
+    /// <summary>
+    /// Start a transfer of these computers.
+    /// </summary>
+    public class LaunchTransferRequest : PubSubEvent<LaunchTransferRequestInfo>
+    {
+    }
+
+    public class DriveTransferStarted : PubSubEvent<TransferModel>
     {
     }
 }

@@ -81,6 +81,28 @@ namespace Elretra.Pcmover.ClientEngine
         }
 
         /// <summary>
+        /// Creates one transfer method of each type, with the network password where one is
+        /// given, and returns the handles of those the engine created.
+        /// </summary>
+        public IEnumerable<int> CreateTransferMethods(IEnumerable<TransferMethodType> types, string networkPassword)
+        {
+            var handles = new List<int>();
+            foreach (var type in types)
+            {
+                var handle = ControlInterface.CreateTransferMethod(type);
+                if (handle == 0)
+                    continue;
+                if (networkPassword != null)
+                    ControlInterface.SetNetworkTransferMethodInfo(handle,
+                        new NetworkTransferMethodInfo { bSecure = type == TransferMethodType.TcpIpSsl, Password = networkPassword });
+                handles.Add(handle);
+            }
+            return handles;
+        }
+
+        public string GetDefaultCertificateName() => ControlInterface.GetDefaultCertificateName();
+
+        /// <summary>
         /// Sends the policy to the engine, page by page.
         /// </summary>
         public bool SetPolicy(string policy)

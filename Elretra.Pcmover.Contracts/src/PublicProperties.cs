@@ -29,4 +29,12 @@ namespace Elretra.Pcmover.Contracts
         /// </summary>
         public const string TransferIdProperty = "TransferId";
     }
+
+    /// <summary>
+    /// How the engine's public properties write their values.
+    /// </summary>
+    public static class PcmoverProperties
+    {
+        public static string TrueFalseValue(bool value) => value ? "True" : "False";
+    }
 }

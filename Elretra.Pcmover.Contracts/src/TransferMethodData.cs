@@ -8,6 +8,11 @@ namespace Elretra.Pcmover.Contracts
     public class NetworkTransferMethodInfo
     {
         public bool bSecure { get; set; }
+
+        /// <summary>
+        /// The password that the other computer must give to connect; null for none.
+        /// </summary>
+        public string Password { get; set; }
     }
 
     public class SslInfo

@@ -94,6 +94,13 @@ namespace TransferManager.Infrastructure.PcmServiceEvents
     {
     }
 
+    /// <summary>
+    /// The engine's news of a computer that it discovered or that connects.
+    /// </summary>
+    public class ConnectableMachineStatusEvent : PubSubEvent<ConnectableMachine>
+    {
+    }
+
     public class DownloadMonitorUpdateStatusInfo : PubSubEvent<DownloadStatusInfo>
     {
     }

@@ -16,7 +16,7 @@ using TransferManager.PcmMonitors.PcmMonitorEvents;
 using TransferManager.PcmMonitors.Transfers;
 using System.Threading.Tasks;
 using System.Net.Http;
-using Microsoft.Practices.Unity;
+using Unity;
 using Elretra.Tools.Popups;
 using Elretra.Tools.Popups.PopupEvents;
 using System.Xml;
@@ -378,12 +378,8 @@ namespace TransferManager.ConfigureTransfer.ViewModels
 
                 RefreshPage();
             }
-            else
-            {
-                // A path already set comes from a picked policy, so its details are cleared later
-                // instead of kept.
-                usingDefaultPolicy = false;
-            }
+            // A path already set keeps its origin: usingDefaultPolicy tells whether it came from
+            // the selection's default policy or from one the user picked.
 
             // Set last so the visibility and command updates see the final old/new and policy
             // state.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.ComponentModel;
 using Prism.Mvvm;
-using Microsoft.Practices.Unity;
+using Unity;
 using TransferManager.PcmMonitors.Computers;
 using TransferManager.PcmMonitors.Transfers;
 using TransferManager.Infrastructure;
@@ -21,7 +21,7 @@ using System.Collections;
 using System.Threading.Tasks;
 using System.Windows;
 using WizardModule;
-using Microsoft.Practices.Unity.Utility;
+using Unity.Utility;
 
 namespace TransferManager.ControlTransfer.ViewModels
     {
@@ -488,6 +488,7 @@ namespace TransferManager.ControlTransfer.ViewModels
                               {
                               Ts.TraceException(exc);
                               SetInitializationFailure("Exception: " + exc.Message);
+                              _oldEngine?.Shutdown(true);
                               }
                           });
             }
@@ -564,6 +565,7 @@ namespace TransferManager.ControlTransfer.ViewModels
             {
             _pcmoverBootstrapper?.UiVm?.Close(false);
             Engine = null;
+            GC.SuppressFinalize(this);
             }
         }
     }

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Controls;
-using Microsoft.Practices.Unity;
+using Unity;
 using TransferManager.ControlTransfer.ViewModels;
 using TransferManager.PcmMonitors.Computers;
 

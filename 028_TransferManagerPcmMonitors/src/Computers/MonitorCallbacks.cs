@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Elretra.Download.Contracts;
+using Elretra.Pcmover.ClientEngine;
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Helpers;
 using Prism.Events;
@@ -58,5 +59,65 @@ namespace TransferManager.PcmMonitors.Computers
 
         public void DownloadStatusChanged(DownloadStatusInfo statusInfo) =>
             _eventAggregator.GetEvent<DownloadMonitorUpdateStatusInfo>().Publish(statusInfo);
+    }
+
+    /// <summary>
+    /// The callback of a console's control connection: it passes the engine's news on as events,
+    /// and answers each prompt with its default, as nobody at the console is asked.
+    /// </summary>
+    public class PcmoverControlCallback : PcmoverMonitorCallback, IPcmoverControlCallback
+    {
+        private readonly IPcmoverClientEngine _engine;
+
+        public PcmoverControlCallback(IPcmoverClientEngine engine, IEventAggregator eventAggregator, LlTraceSource ts) : base(eventAggregator, ts)
+        {
+            _engine = engine;
+        }
+
+        private void Reply(int replyHandle, int reply, [System.Runtime.CompilerServices.CallerMemberName] string prompt = "")
+        {
+            Ts.TraceCaller($"{replyHandle} answered {reply}", prompt);
+            _engine.ControlInterface?.SendCallbackReply(replyHandle, reply);
+        }
+
+        public void OnDiscoveredMachine(int discoveryActivityHandle, ConnectableMachine machine) =>
+            EventAggregator.GetEvent<ConnectableMachineStatusEvent>().Publish(machine);
+
+        public void OnSetDirection(ConnectableMachine machine) =>
+            EventAggregator.GetEvent<ConnectableMachineStatusEvent>().Publish(machine);
+
+        public void UiAssignMissingPassword(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, UserDetail detail) => Reply(replyHandle, 0);
+
+        public void UiAuthorizationError(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, ValidationResult validationResult) => Reply(replyHandle, 0);
+
+        public void UiCheckDiskSpace(int replyHandle, ActivityInfo activityInfo, List<DriveSpaceRequired> requiredList) => Reply(replyHandle, 1);
+
+        public void UiConfirmUserMatches(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, bool bShowUsersOnly) => Reply(replyHandle, 0);
+
+        public void UiDisplayDriveMap(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle) => Reply(replyHandle, 0);
+
+        public void UiDisplayAppSelection(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle) => Reply(replyHandle, 0);
+
+        public void UiDisplaySaveLoadException(int replyHandle, UiExceptionType uxt, int cause, int errorCode, string strFileName, bool bSaving, bool bNetwork, string msg) => Reply(replyHandle, 0);
+
+        public void UiDisplaySpanNotification(int replyHandle, UiCallbackCode code, string fileName, string msg, bool showCheckbox) => Reply(replyHandle, 1);
+
+        public void UiDisplayUiccMessage(int replyHandle, UiCallbackCode code, string msg, uint nType, uint nIDHelp, int nDefault) => Reply(replyHandle, nDefault);
+
+        public void UiDisplayUiccMessage1Param(int replyHandle, UiCallbackCode code, string param, string msg, uint nType, uint nIDHelp, int nDefault) => Reply(replyHandle, nDefault);
+
+        public void UiDisplayUiccMessageAndUrl(int replyHandle, UiCallbackCode code, string url, string msg, uint nType, uint nIDHelp, int nDefault) => Reply(replyHandle, nDefault);
+
+        public void UiDisplayWrongEditionError(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, PcmoverEdition otherEdition, PcmoverEdition myEdition, string msg) => Reply(replyHandle, 0);
+
+        public void UiEarlierVersion(int replyHandle, ActivityInfo activityInfo, WindowsVersionData srcWindowsVersion, WindowsVersionData destWindowsVersion) => Reply(replyHandle, 0);
+
+        public void UiMessageBox(int replyHandle, string msg, uint nType, uint nIDHelp, int nDefault) => Reply(replyHandle, nDefault);
+
+        public void UiPromptForProxyAuth(int replyHandle, string proxy) => Reply(replyHandle, 0);
+
+        public void UiPromptForVanPassword(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle) => Reply(replyHandle, 0);
+
+        public void UiWrongMachine(int replyHandle, ActivityInfo activityInfo, string loadedMachineNetName) => Reply(replyHandle, 0);
     }
 }

@@ -15,6 +15,12 @@ namespace TransferManager.PcmMonitors.Transfers
         /// Exited is reached after Initialized once PCmover ends; failures before that end in
         /// InitializationFailure instead.
         /// </summary>
-        Exited  // PCmover has exited.  We keep the drive transfer object around until the operator closes the window.
+        Exited,  // PCmover has exited.  We keep the drive transfer object around until the operator closes the window.
+
+        // Other names of the values above.
+        Preparing = Initializing,
+        Transferring = Initialized,
+        Failed = InitializationFailure,
+        Completed = Exited
     }
 }

@@ -36,5 +36,28 @@ namespace TransferManager.PcmMonitors.Transfers
         public bool HasOnlyOne => (OldMachine == null) != (NewMachine == null);
 
         public PcmMonitor OnlyMachine => HasOnlyOne ? OldMachine ?? NewMachine : null;
+
+        /// <summary>
+        /// The transfer's name: its computers, old to new.
+        /// </summary>
+        public string Title => HasTwo ? $"{OldMachine.DisplayName} -> {NewMachine.DisplayName}" : OnlyMachine?.DisplayName;
+    }
+
+    /// <summary>
+    /// A transfer in the console's list: its computers and what drives it.
+    /// </summary>
+    public class TransferModel
+    {
+        public TransferModel(TransferMonitors machines, IDriveTransfer transfer)
+        {
+            Machines = machines;
+            Transfer = transfer;
+        }
+
+        public TransferMonitors Machines { get; }
+
+        public IDriveTransfer Transfer { get; }
+
+        public string Title => Machines.Title;
     }
 }

@@ -9,6 +9,11 @@ namespace TransferManager.PcmMonitors.Transfers
         Lost,
         Canceled,
         Succeeded,
-        Failed
+        Failed,
+
+        // Other names of the values above.
+        Cancelled = Canceled,
+        Complete = Succeeded,
+        Fail = Failed
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -27,7 +27,8 @@ namespace TransferManager.Script.ViewModels
                 SetProperty(ref _ScriptCommand, value);
                 // Writes the command into the ScriptData object from the last SetScriptData event,
                 // so the next send carries the text currently typed.
-                ScriptData.scriptCommand = value;
+                if (ScriptData != null)
+                    ScriptData.scriptCommand = value;
             }
         }
 
@@ -56,8 +57,8 @@ namespace TransferManager.Script.ViewModels
             _eventAggregator = eventAggregator;
             _container = container;
 
-            // A later SetScriptData event swaps the whole object, so a command typed before it is
-            // not carried over.
+            // A later SetScriptData event swaps the whole object; the command typed is carried over
+            // to it.
             _eventAggregator.GetEvent<SetScriptData>().Subscribe(OnSetComputer);
             _eventAggregator.GetEvent<ReceivedScriptResult>().Subscribe(OnReceivedScriptResult);
             ShowErrorMessage = false;
@@ -76,6 +77,7 @@ namespace TransferManager.Script.ViewModels
         private void OnSetComputer(ScriptData scriptData)
         {
             ScriptData = scriptData; 
+            scriptData.scriptCommand = ScriptCommand;
         } 
 
         public DelegateCommand OnSend { get; private set; }
@@ -86,8 +88,9 @@ namespace TransferManager.Script.ViewModels
         private void OnSendCommand()
         {
             // Publishes the whole ScriptData, with target and command together, for another part
-            // of the program to send.
-            _eventAggregator.GetEvent<SendScriptCommand>().Publish(ScriptData);
+            // of the program to send; there is none before a computer is set.
+            if (ScriptData != null)
+                _eventAggregator.GetEvent<SendScriptCommand>().Publish(ScriptData);
         }
 
         public DelegateCommand OnClose { get; private set; }

@@ -293,7 +293,7 @@ namespace TransferManager.Vpro.ViewModels
         private async void PowerChange()
         {
             // List index to power action: 1→1 on, 2→4 reboot, 3→5 hibernate, 4→7 off. Any other
-            // index leaves action 0.
+            // index sends nothing.
             int action = 0;
             switch (this.PowerIndex)
             {
@@ -311,6 +311,8 @@ namespace TransferManager.Vpro.ViewModels
                 case 4:
                     action = 7;
                     break;
+                default:
+                    return;
             }
 
             PowerData powerData = new PowerData()

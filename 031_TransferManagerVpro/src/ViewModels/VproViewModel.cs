@@ -1,6 +1,7 @@
 using Elretra.Tools.Helpers;
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using PCmover.Infrastructure;
 using Prism.Commands;
 using Prism.Events;
@@ -18,6 +19,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TransferManager.Infrastructure;
+using UiEvents = TransferManager.Infrastructure.UiEvents;
 using TransferManager.Vpro.Properties;
 using TransferManager.Vpro.Views;
 
@@ -435,9 +437,10 @@ namespace TransferManager.Vpro.ViewModels
 
         private async void OnGetInstallStateAsync(string computerID)
         {
-            // The lookup uses the filtered view; FindComputer returns null for a computer not
-            // shown there.
+            // The lookup uses the filtered view; a computer not shown there is left alone.
             ComputerViewModel computer = FindComputer(computerID);
+            if (computer == null)
+                return;
             IntelEMA.InstallState InstallState;
             try
             {
@@ -609,9 +612,11 @@ namespace TransferManager.Vpro.ViewModels
 
             {
                 GroupList = await EMAdata.GetEndpointGroupListAsync();
+                while (GroupNames.Count > 1)
+                    GroupNames.RemoveAt(1);
                 foreach (var item in GroupList)
                 {
-                    // Group names are appended after "All" in the same order as GroupList, which
+                    // Group names replace those after "All", in the same order as GroupList, which
                     // Filter relies on when indexing.
                     GroupNames.Add(item.Name);
                 }
@@ -640,12 +645,12 @@ namespace TransferManager.Vpro.ViewModels
                             // set below, so such machines are not checkable.
                             int power = endpoint.PowerState ?? 2;
                             // Only connected machines whose power state is 0, 1 or 6 are enabled
-                            // for install checks; all others show the unknown state text.
+                            // for install checks; other connected ones show the unknown state text.
                             if (con && (power == 0 || power == 1 || power == 6))
                             {
                                 computer.IsCheckable = true;
                             }
-                            else
+                            else if (con)
                             {
                                 computer.CurrentInstallState = InstallStateToString(IntelEMA.InstallState.Unknown);
                             }

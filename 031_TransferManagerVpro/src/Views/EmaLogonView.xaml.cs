@@ -1,5 +1,6 @@
 using Elretra.Tools.Popups;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using PCmover.Infrastructure;
 using System.Windows.Controls;
 using TransferManager.Vpro.ViewModels;

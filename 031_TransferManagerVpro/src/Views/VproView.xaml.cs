@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using TransferManager.Infrastructure;
+using TransferManager.Vpro.ViewModels;
 
 namespace TransferManager.Vpro.Views
 {
@@ -7,9 +8,10 @@ namespace TransferManager.Vpro.Views
     public partial class VproView : UserControl
     {
         #region Constructor
-        public VproView(ITransferManagerConfiguration config)
+        public VproView(ITransferManagerConfiguration config, VproViewModel viewModel)
         {
             InitializeComponent();
+            DataContext = viewModel;
             if (config.UseScript == false)
             {
                 // Index 4 is the fifth column, "Script", in the XAML; reordering or adding columns

@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace TransferManager.Computers.ComputerList
+{
+    public partial class ComputerListView : UserControl
+    {
+        public ComputerListView(ComputerListViewModel viewModel)
+        {
+            InitializeComponent();
+            DataContext = viewModel;
+        }
+    }
+}
