@@ -1,5 +1,6 @@
 using Elretra.Tools.Popups;
 using Unity;
+using Unity.Resolution;
 using PCmover.Infrastructure;
 using System;
 using System.Globalization;

@@ -25,6 +25,7 @@ namespace EditionModule.Enterprise
         public VProViewModel(VProPopupData data)
         {
             _data = data;
+            EMASettings = data.EMASettings ?? new EnginePolicy.ConnectionPolicy.EMA();
             PopupData.Animation = PopupAnimation.Scroll;
             PopupData.IsBlackout = true;
             PopupData.UseOverlay = true;

@@ -62,6 +62,8 @@ namespace PCmover.Infrastructure
 
         public RegistrationPolicy Registration { get; set; } = new RegistrationPolicy();
 
+        public ConnectionPolicy Connection { get; set; } = new ConnectionPolicy();
+
         /// <summary>
         /// The policy's secrets are encrypted the FIPS way.
         /// </summary>
@@ -69,6 +71,26 @@ namespace PCmover.Infrastructure
 
         [XmlAnyElement]
         public XmlElement[] Other { get; set; }
+
+        public class ConnectionPolicy
+        {
+            public EMA Ema { get; set; } = new EMA();
+
+            [XmlAnyElement]
+            public XmlElement[] Other { get; set; }
+
+            /// <summary>
+            /// The Intel EMA server that the vPro computers are found through.
+            /// </summary>
+            public class EMA
+            {
+                public string ServerURL { get; set; }
+
+                public string Username { get; set; }
+
+                public string Password { get; set; }
+            }
+        }
     }
 
     public class UserMapPolicy

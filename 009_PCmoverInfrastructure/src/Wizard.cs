@@ -161,3 +161,18 @@ namespace PCmover.Infrastructure.EngineEvents
         public ActivityInfo ActivityInfo { get; set; }
     }
 }
+
+namespace PCmover.Infrastructure
+{
+    /// <summary>
+    /// What the vPro popup is opened with: the EMA server's settings from the policy, and where the
+    /// old computer that the user chose goes, or null when the user cancels.
+    /// </summary>
+    public class VProPopupData
+    {
+        public EnginePolicy.ConnectionPolicy.EMA EMASettings { get; set; }
+
+        public System.Threading.Tasks.TaskCompletionSource<ConnectableMachine> SelectedMachineTcs { get; } =
+            new System.Threading.Tasks.TaskCompletionSource<ConnectableMachine>();
+    }
+}

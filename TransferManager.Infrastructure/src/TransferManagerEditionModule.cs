@@ -1,26 +1,15 @@
-using PCmover.Infrastructure;
-using Unity;
-using Unity.Lifetime;
+using EditionModule.Enterprise;
 
 namespace TransferManager.Infrastructure
 {
     /// <summary>
-    /// The edition of the wizards that the console hosts: the console offers vPro in its own tab,
-    /// so the wizard offers no vPro popup.
+    /// The edition of the wizards that the console hosts: the Enterprise edition, made without a
+    /// container of its own, as the wizard's host gives it its container.
     /// </summary>
-    public class TransferManagerEditionModule : BaseEditionData, IEditionModule, IPcmoverModule
+    public class TransferManagerEditionModule : EnterpriseEditionModule
     {
-        public IEditionData Data => this;
-
-        public bool DeferredInitialize(IUnityContainer container)
+        public TransferManagerEditionModule() : base(null)
         {
-            container.RegisterInstance<IEditionData>(this, new ContainerControlledLifetimeManager());
-            return true;
-        }
-
-        public void InitData(DefaultPolicy policy)
-        {
-            VPro = new VProFeature(null);
         }
     }
 }
