@@ -4,6 +4,7 @@ using System.Threading;
 using Elretra.Pcmover.ScriptApi;
 using PCmover.Infrastructure;
 using PCmover.Infrastructure.Events;
+using EngineEvents = PCmover.Infrastructure.EngineEvents;
 using Prism.Events;
 using Elretra.Pcmover.Contracts;
 using System.Timers;
@@ -42,12 +43,18 @@ namespace ClientEngineModule.Scr
 			// Stopping the timer keeps ticks from overlapping, since the authorization check can
 			// block this thread until the user answers.
 			_PollTimer?.Stop();
-			UiAuthorizationError();
-			Done_BuildChangeLists();
-			Done_Transfer();
-			// Restart only after all three checks, so the next tick comes 2 seconds after this one
-			// finishes, not on a fixed schedule.
-			_PollTimer.Start();
+			try
+			{
+				UiAuthorizationError();
+				Done_BuildChangeLists();
+				Done_Transfer();
+			}
+			finally
+			{
+				// Restart only after all three checks, failed or not, so the next tick comes 2
+				// seconds after this one finishes, not on a fixed schedule.
+				_PollTimer.Start();
+			}
 		}
 
 		private void UiAuthorizationError()

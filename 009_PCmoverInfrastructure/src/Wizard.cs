@@ -156,9 +156,36 @@ namespace PCmover.Infrastructure.EngineEvents
     {
     }
 
+    /// <summary>
+    /// The engine could not authorize the transfer; the subscriber answers through ResumeAction.
+    /// </summary>
+    public class AuthorizationError : PubSubEvent<AuthorizationErrorEventArgs>
+    {
+    }
+
+    /// <summary>
+    /// The engine analyzed the computer; the figures of what it would transfer.
+    /// </summary>
+    public class AnalyzeComputerEvent : PubSubEvent<TaskStats>
+    {
+    }
+}
+
+namespace PCmover.Infrastructure
+{
     public class TransferCompleteInfo
     {
         public ActivityInfo ActivityInfo { get; set; }
+    }
+
+    public class AuthorizationErrorEventArgs
+    {
+        public ValidationResult Result { get; set; }
+
+        /// <summary>
+        /// Answers the engine: true to try again.
+        /// </summary>
+        public Action<bool> ResumeAction { get; set; }
     }
 }
 
