@@ -11,7 +11,19 @@ namespace Elretra.Pcmover.Proxies
     /// Duplex client of the control contract; the callback object of the instance context gets
     /// the controller's prompts and the monitor notifications.
     /// </summary>
-    public class PcmoverControlClient : PcmoverMonitorClient<IPcmoverControl>, IPcmoverControl
+    public class PcmoverControlClient : PcmoverControlClient<IPcmoverControl>
+    {
+        public PcmoverControlClient(InstanceContext callbackInstance, Binding binding, EndpointAddress remoteAddress)
+            : base(callbackInstance, binding, remoteAddress)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Duplex client of the control contract or of one derived from it.
+    /// </summary>
+    public class PcmoverControlClient<TChannel> : PcmoverMonitorClient<TChannel>, IPcmoverControl
+        where TChannel : class, IPcmoverControl
     {
         public PcmoverControlClient(InstanceContext callbackInstance, Binding binding, EndpointAddress remoteAddress)
             : base(callbackInstance, binding, remoteAddress)

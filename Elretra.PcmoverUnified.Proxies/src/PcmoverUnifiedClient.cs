@@ -1,11 +1,10 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using Elretra.Download.Contracts;
-using Elretra.Pcmover.Contracts;
+using Elretra.Pcmover.Proxies;
 using Elretra.PcmoverLoad.Contracts;
 using Elretra.PcmoverUnified.Contracts;
 using Elretra.Service.Contracts;
@@ -13,10 +12,11 @@ using Elretra.Service.Contracts;
 namespace Elretra.PcmoverUnified.Proxies
 {
     /// <summary>
-    /// Duplex client of the unified service. The operations that both the engine's and the
-    /// download service's contracts have are reached through those interfaces.
+    /// Duplex client of the unified service: the engine's operations as the engine's control client
+    /// has them; the download service's, where their names are the engine's too, through its
+    /// interfaces.
     /// </summary>
-    public class PcmoverUnifiedClient : DuplexClientBase<IPcmoverUnified>, IPcmoverUnified
+    public class PcmoverUnifiedClient : PcmoverControlClient<IPcmoverUnified>, IPcmoverUnified
     {
         public PcmoverUnifiedClient(InstanceContext callbackInstance, Binding binding, EndpointAddress remoteAddress)
             : base(callbackInstance, binding, remoteAddress)
@@ -25,142 +25,6 @@ namespace Elretra.PcmoverUnified.Proxies
 
         public void ConfigureMonitorCallbacksUnified(CallbackState monitorCallbackState) => Channel.ConfigureMonitorCallbacksUnified(monitorCallbackState);
         public AvailablePcmoverContracts GetAvailableContracts() => Channel.GetAvailableContracts();
-        public ActivityInfo GetActivityInfo(int activityHandle) => Channel.GetActivityInfo(activityHandle);
-        public int GetActivityMachineHandle(int machineActivityHandle) => Channel.GetActivityMachineHandle(machineActivityHandle);
-        public ProgressInfo GetActivityProgressInfo(int activityHandle) => Channel.GetActivityProgressInfo(activityHandle);
-        public int GetActivityTaskHandle(int taskActivityHandle) => Channel.GetActivityTaskHandle(taskActivityHandle);
-        public int GetActivityTransferMethodHandle(int transferMethodActivityHandle) => Channel.GetActivityTransferMethodHandle(transferMethodActivityHandle);
-        public IEnumerable<int> GetActivityTransferMethodHandles(int transferMethodsActivityHandle) => Channel.GetActivityTransferMethodHandles(transferMethodsActivityHandle);
-        public IEnumerable<ActivityInfo> GetAllActivityInfo() => Channel.GetAllActivityInfo();
-        public IEnumerable<MachineData> GetAllMachineData() => Channel.GetAllMachineData();
-        public IDictionary<string, string> GetAllPublicProperties() => Channel.GetAllPublicProperties();
-        public IEnumerable<PcmTaskData> GetAllTaskData() => Channel.GetAllTaskData();
-        public IEnumerable<TransferMethodData> GetAllTransferMethodData() => Channel.GetAllTransferMethodData();
-        public AppInventoryStatus GetAppInventoryActivityStatus(int appInventoryActivityHandle) => Channel.GetAppInventoryActivityStatus(appInventoryActivityHandle);
-        public string GetDownloadManagerEndpointAddress(ServiceType serviceType) => Channel.GetDownloadManagerEndpointAddress(serviceType);
-        public ExpandSnapshotActivityParameters GetExpandSnapshotActivityParameters(int expandSnapshotActivityHandle) => Channel.GetExpandSnapshotActivityParameters(expandSnapshotActivityHandle);
-        public FileTransferMethodInfo GetFileTransferMethodInfo(int fileTransferMethodHandle) => Channel.GetFileTransferMethodInfo(fileTransferMethodHandle);
-        public IEnumerable<ReportData> GetGenerateReportsActivityData(int generateReportsActivityHandle) => Channel.GetGenerateReportsActivityData(generateReportsActivityHandle);
-        public ImageMapData GetImageTransferMethodInfo(int imageTransferMethodHandle) => Channel.GetImageTransferMethodInfo(imageTransferMethodHandle);
-        public InitPcmoverData GetInitPcmoverData() => Channel.GetInitPcmoverData();
-        public AppInventoryAmount? GetMachineAppInventoryAmount(int machineHandle) => Channel.GetMachineAppInventoryAmount(machineHandle);
-        public MachineData GetMachineData(int machineHandle) => Channel.GetMachineData(machineHandle);
-        public IEnumerable<UserDetail> GetMachineUsers(int machineHandle) => Channel.GetMachineUsers(machineHandle);
-        public NetworkStatsData GetNetworkStats() => Channel.GetNetworkStats();
-        public NetworkTransferMethodInfo GetNetworkTransferMethodInfo(int networkTransferMethodHandle) => Channel.GetNetworkTransferMethodInfo(networkTransferMethodHandle);
-        public string GetPublicProperty(string key) => Channel.GetPublicProperty(key);
-        public PcmoverStatusInfo GetPcmoverStatus() => Channel.GetPcmoverStatus();
-        public Version GetPcmoverVersion() => Channel.GetPcmoverVersion();
-        public PcmTaskData GetTaskData(int taskHandle) => Channel.GetTaskData(taskHandle);
-        public TaskSummaryData GetTaskSummaryData(int taskHandle, bool regularUsersOnly) => Channel.GetTaskSummaryData(taskHandle, regularUsersOnly);
-        public TransferProcessResult GetTaskTransferResult(int taskHandle) => Channel.GetTaskTransferResult(taskHandle);
-        public MachineData GetThisMachine() => Channel.GetThisMachine();
-        public TransferActivityParameters GetTransferActivityParameters(int transferActivityHandle) => Channel.GetTransferActivityParameters(transferActivityHandle);
-        public TransferMethodData GetTransferMethodData(int transferMethodHandle) => Channel.GetTransferMethodData(transferMethodHandle);
-        public TransferSpeeds GetTransferSpeeds(int transferActivityHandle) => Channel.GetTransferSpeeds(transferActivityHandle);
-        public WinUpgradeTransferMethodInfo GetWinUpgradeTransferMethodInfo(int winUpgradeTransferMethodHandle) => Channel.GetWinUpgradeTransferMethodInfo(winUpgradeTransferMethodHandle);
-        void IPcmoverMonitor.ConfigureMonitorCallbacks(CallbackState monitorCallbackState) => ((IPcmoverMonitor)Channel).ConfigureMonitorCallbacks(monitorCallbackState);
-        bool IPcmoverControl.BecomeController(CallbackState controlCallbackState) => ((IPcmoverControl)Channel).BecomeController(controlCallbackState);
-        void IPcmoverControl.ConfigureControlCallbacks(CallbackState controlCallbackState) => ((IPcmoverControl)Channel).ConfigureControlCallbacks(controlCallbackState);
-        void IPcmoverControl.StopBeingController() => ((IPcmoverControl)Channel).StopBeingController();
-        public bool ApplyDataUpdate() => Channel.ApplyDataUpdate();
-        public AppUpdateData CheckForUpdate() => Channel.CheckForUpdate();
-        public RebootPendingReasons CheckRebootPending() => Channel.CheckRebootPending();
-        public void ClearAllProperties() => Channel.ClearAllProperties();
-        public bool ConfigureAppInventoryActivity(int appInventoryActivityHandle, AppInventoryAmount amount) => Channel.ConfigureAppInventoryActivity(appInventoryActivityHandle, amount);
-        public ActivityInfo CreateAppInventoryActivity(int machineHandle, AppInventoryAmount amount) => Channel.CreateAppInventoryActivity(machineHandle, amount);
-        public ActivityInfo CreateBuildChangeListsActivity(int fillTaskHandle) => Channel.CreateBuildChangeListsActivity(fillTaskHandle);
-        public ActivityInfo CreateDiscoveryActivity(IEnumerable<int> transferMethodHandles, int timeout, string discoveryId) => Channel.CreateDiscoveryActivity(transferMethodHandles, timeout, discoveryId);
-        public ActivityInfo CreateExpandSnapshotActivity(ExpandSnapshotActivityParameters esaParameters) => Channel.CreateExpandSnapshotActivity(esaParameters);
-        public FillTaskData CreateFillTask(int oldMachineHandle, int newMachineHandle, int transferMethodHandle, string selectionRoots) => Channel.CreateFillTask(oldMachineHandle, newMachineHandle, transferMethodHandle, selectionRoots);
-        public ActivityInfo CreateGenerateReportsActivity(int taskHandle, IEnumerable<ReportData> reports) => Channel.CreateGenerateReportsActivity(taskHandle, reports);
-        public ActivityInfo CreateGetSnapshotActivity(int transferMethodHandle) => Channel.CreateGetSnapshotActivity(transferMethodHandle);
-        public ActivityInfo CreateListenActivity(IEnumerable<int> transferMethodHandles, string discoveryId) => Channel.CreateListenActivity(transferMethodHandles, discoveryId);
-        public ActivityInfo CreateLoadMovingJournalActivity(int transferMethodHandle) => Channel.CreateLoadMovingJournalActivity(transferMethodHandle);
-        public ActivityInfo CreateSaveMovingVanActivity(int fileTransferMethodHandle, int fillTaskHandle) => Channel.CreateSaveMovingVanActivity(fileTransferMethodHandle, fillTaskHandle);
-        public ActivityInfo CreateSaveSnapshotActivity(int fileTransferMethodHandle, int machineHandle) => Channel.CreateSaveSnapshotActivity(fileTransferMethodHandle, machineHandle);
-        public ActivityInfo CreateTransferActivity(TransferActivityParameters transferActivityParameters) => Channel.CreateTransferActivity(transferActivityParameters);
-        public int CreateTransferMethod(TransferMethodType tm) => Channel.CreateTransferMethod(tm);
-        public ActivityInfo CreateUndoActivity() => Channel.CreateUndoActivity();
-        public bool DeleteActivity(int activityHandle) => Channel.DeleteActivity(activityHandle);
-        public bool DeleteMachine(int machineHandle) => Channel.DeleteMachine(machineHandle);
-        public bool DeleteTask(int taskHandle) => Channel.DeleteTask(taskHandle);
-        public bool DeleteTransferMethod(int transferMethodHandle) => Channel.DeleteTransferMethod(transferMethodHandle);
-        public IDictionary<string, string> GetAllControllerProperties() => Channel.GetAllControllerProperties();
-        public IEnumerable<ConnectableMachine> GetConnectableMachines(int discoveryActivityHandle) => Channel.GetConnectableMachines(discoveryActivityHandle);
-        public string GetControllerProperty(string key) => Channel.GetControllerProperty(key);
-        public IEnumerable<TransferMethodType> GetDiscoveryTransferMethods() => Channel.GetDiscoveryTransferMethods();
-        public EngineLogData GetEngineLogData() => Channel.GetEngineLogData();
-        public AuthorizationRequestData GetAuthorizationData() => Channel.GetAuthorizationData();
-        public bool SetAuthorizationData(AuthorizationRequestData authRequest) => Channel.SetAuthorizationData(authRequest);
-        public SslInfo GetLocalSslInfo() => Channel.GetLocalSslInfo();
-        public IEnumerable<NetworkInfo> GetNetworkInfos() => Channel.GetNetworkInfos();
-        public string GetPolicy(RequestedPage page) => Channel.GetPolicy(page);
-        public SecurityProductsData GetSecurityProducts() => Channel.GetSecurityProducts();
-        public SerialNumberInfo GetSerialNumberInfo(string serialNumber) => Channel.GetSerialNumberInfo(serialNumber);
-        public SslInfo GetSslInfo(int networkTransferMethodHandle) => Channel.GetSslInfo(networkTransferMethodHandle);
-        public DateTime GetUndoTime() => Channel.GetUndoTime();
-        public uint GetValidNetworkAdapterCount() => Channel.GetValidNetworkAdapterCount();
-        public string GetWindowsOld() => Channel.GetWindowsOld();
-        public PcmoverState InitPcmoverApp(InitPcmoverData data) => Channel.InitPcmoverApp(data);
-        public bool LaunchStartupAutoRun() => Channel.LaunchStartupAutoRun();
-        public IEnumerable<CategoryDefinition> MachineGetCategories(int machineHandle, CategoryParameters categoryParameters, RequestedPage page) => Channel.MachineGetCategories(machineHandle, categoryParameters, page);
-        public MachineDriveInfo MachineGetDriveInfo(int machineHandle) => Channel.MachineGetDriveInfo(machineHandle);
-        public IEnumerable<DriveSpaceData> MachineGetDriveSpace(int machineHandle) => Channel.MachineGetDriveSpace(machineHandle);
-        public IEnumerable<ApplicationData> MachineGetApplications(int machineHandle, GetApplicationsParameters parameters, RequestedPage page) => Channel.MachineGetApplications(machineHandle, parameters, page);
-        public IEnumerable<ApplicationData> MachineGetMicrosoftOfficeTrialApps(int machineHandle, GetApplicationsParameters parameters) => Channel.MachineGetMicrosoftOfficeTrialApps(machineHandle, parameters);
-        public bool MarkUserDeferredComplete(string userName, string userSid) => Channel.MarkUserDeferredComplete(userName, userSid);
-        public bool Reboot(uint delay) => Channel.Reboot(delay);
-        public bool RefreshNetworkAdapters() => Channel.RefreshNetworkAdapters();
-        public TestResultData RunTest(TestParameterData p) => Channel.RunTest(p);
-        public void SendCallbackReply(int replyHandle, int reply) => Channel.SendCallbackReply(replyHandle, reply);
-        public void SetControllerProperty(string key, string value) => Channel.SetControllerProperty(key, value);
-        public void SetEngineLogData(EngineLogData data) => Channel.SetEngineLogData(data);
-        public bool SetFileTransferMethodInfo(int fileTransferMethodHandle, FileTransferMethodInfo info) => Channel.SetFileTransferMethodInfo(fileTransferMethodHandle, info);
-        public bool SetImageTransferMethodInfo(int imageTransferMethodHandle, ImageMapData imageMapData) => Channel.SetImageTransferMethodInfo(imageTransferMethodHandle, imageMapData);
-        public bool SetNetworkTransferMethodInfo(int networkTransferMethodHandle, NetworkTransferMethodInfo info) => Channel.SetNetworkTransferMethodInfo(networkTransferMethodHandle, info);
-        public bool SetPolicy(string p, int fullSize, bool firstPage, bool lastPage) => Channel.SetPolicy(p, fullSize, firstPage, lastPage);
-        public PolicyData GetPolicyData() => Channel.GetPolicyData();
-        public void SetProductCulture(string language, string country) => Channel.SetProductCulture(language, country);
-        public bool SetProxyAuth(string proxy, string username, string Password) => Channel.SetProxyAuth(proxy, username, Password);
-        public void SetPublicProperty(string key, string value) => Channel.SetPublicProperty(key, value);
-        public bool SetWinUpgradeTransferMethodInfo(int winUpgradeTransferMethodHandle, WinUpgradeTransferMethodInfo info) => Channel.SetWinUpgradeTransferMethodInfo(winUpgradeTransferMethodHandle, info);
-        public PcmoverState ShutdownPcmoverApp(bool terminateService) => Channel.ShutdownPcmoverApp(terminateService);
-        public ActivityInfo StartActivity(int activityHandle) => Channel.StartActivity(activityHandle);
-        public ActivityInfo StopActivity(int activityHandle) => Channel.StopActivity(activityHandle);
-        public bool SuspendSleep(bool suspend) => Channel.SuspendSleep(suspend);
-        public CustomizationData TaskChangeApplicationData(int taskHandle, ApplicationData data) => Channel.TaskChangeApplicationData(taskHandle, data);
-        public CustomizationData TaskChangeContainerData(int taskHandle, ItemType type, string containerPath, string itemName, bool isContainer, bool? userSelected, string target, bool containerAllAppsOnly) => Channel.TaskChangeContainerData(taskHandle, type, containerPath, itemName, isContainer, userSelected, target, containerAllAppsOnly);
-        public CustomizationData TaskChangeDriveMapping(int taskHandle, DrivePair drivePair) => Channel.TaskChangeDriveMapping(taskHandle, drivePair);
-        public CustomizationData TaskChangeItemFilter(int taskHandle, ItemType type, int index, ItemFilterData filter) => Channel.TaskChangeItemFilter(taskHandle, type, index, filter);
-        public CustomizationData TaskChangeMigrationItems(int fillTaskHandle, MigrationItemsOption items) => Channel.TaskChangeMigrationItems(fillTaskHandle, items);
-        public CustomizationData TaskChangeMiscSetting(int fillTaskHandle, MiscSettingData setting) => Channel.TaskChangeMiscSetting(fillTaskHandle, setting);
-        public CustomizationData TaskChangeUserMapping(int taskHandle, UserMapping userMapping) => Channel.TaskChangeUserMapping(taskHandle, userMapping);
-        public ApplicationData TaskGetApplicationData(int taskHandle, ulong applicationId) => Channel.TaskGetApplicationData(taskHandle, applicationId);
-        public IEnumerable<ApplicationData> TaskGetApplications(int taskHandle, GetApplicationsParameters parameters, RequestedPage page) => Channel.TaskGetApplications(taskHandle, parameters, page);
-        public AuthorizationInfo TaskGetAuthorizationInfo(int taskHandle) => Channel.TaskGetAuthorizationInfo(taskHandle);
-        public IEnumerable<TransferrableCategoryDefinition> TaskGetCategories(int taskHandle, CategoryParameters categoryParameters, RequestedPage page) => Channel.TaskGetCategories(taskHandle, categoryParameters, page);
-        public DriveData TaskGetDriveData(int taskHandle) => Channel.TaskGetDriveData(taskHandle);
-        public IEnumerable<ItemFilterData> TaskGetItemFilters(int taskHandle, ItemType type) => Channel.TaskGetItemFilters(taskHandle, type);
-        public MigrationItemsOption? TaskGetMigrationItems(int fillTaskHandle) => Channel.TaskGetMigrationItems(fillTaskHandle);
-        public MiscSettingsData TaskGetMiscSettings(int fillTaskHandle, string uiCultureName) => Channel.TaskGetMiscSettings(fillTaskHandle, uiCultureName);
-        public IEnumerable<string> TaskGetRedistPackages(int unloadTaskHandle) => Channel.TaskGetRedistPackages(unloadTaskHandle);
-        public TaskStats TaskGetStats(int taskHandle, bool includeDriveSpace) => Channel.TaskGetStats(taskHandle, includeDriveSpace);
-        public TransferContainerData TaskGetTransferContainerData(int taskHandle, ItemType type, CategoryDefinition category, string path, CountDetail countDetail, RequestedPage page) => Channel.TaskGetTransferContainerData(taskHandle, type, category, path, countDetail, page);
-        public TransferrableContainerData TaskGetTransferrableContainerData(int taskHandle, ItemType type, string path, bool withinBranch, CountDetail countDetail, bool includeTargets, bool allAppsOnly, RequestedPage page) => Channel.TaskGetTransferrableContainerData(taskHandle, type, path, withinBranch, countDetail, includeTargets, allAppsOnly, page);
-        public UserMappings TaskGetUserMappings(int taskHandle, bool regularUsersOnly) => Channel.TaskGetUserMappings(taskHandle, regularUsersOnly);
-        public FinishTransferData TaskPerformPostTransferActions(int taskHandle, bool dlmgrReboot) => Channel.TaskPerformPostTransferActions(taskHandle, dlmgrReboot);
-        public bool TaskPrepareAuthorization(int taskHandle, AuthorizationRequestData authRequest) => Channel.TaskPrepareAuthorization(taskHandle, authRequest);
-        public CustomizationData TaskRemoveRedirection(int taskHandle, ItemType type, string containerPath, string itemName, bool isContainer, bool containerAllAppsOnly) => Channel.TaskRemoveRedirection(taskHandle, type, containerPath, itemName, isContainer, containerAllAppsOnly);
-        public TaskAlertData PolicyGetInteractiveAlert(TaskAlertData.AlertType alertType) => Channel.PolicyGetInteractiveAlert(alertType);
-        public CustomizationData TaskSetUserPassword(int taskHandle, UserDetail user, string password) => Channel.TaskSetUserPassword(taskHandle, user, password);
-        public bool TaskSetVanPassword(int taskHandle, string password) => Channel.TaskSetVanPassword(taskHandle, password);
-        public CustomizationData TaskSwapItemFilters(int taskHandle, ItemType type, int index1, int index2) => Channel.TaskSwapItemFilters(taskHandle, type, index1, index2);
-        public bool TaskUploadApplicationReport(int taskHandle) => Channel.TaskUploadApplicationReport(taskHandle);
-        public string GetDefaultCertificateName() => Channel.GetDefaultCertificateName();
-        public bool AddRemoteMachine(ConnectableMachine machine, string discoveryId, bool bSecure) => Channel.AddRemoteMachine(machine, discoveryId, bSecure);
-        public bool SetDirection(ConnectableMachine remoteMachine) => Channel.SetDirection(remoteMachine);
-        public bool TaskPostAlerts(int taskHandle, TaskAlertData.AlertType alertType, TaskAlertData interactiveAlert, string statusMessage) => Channel.TaskPostAlerts(taskHandle, alertType, interactiveAlert, statusMessage);
         public DownloadStatusInfo GetDownloadStatus() => Channel.GetDownloadStatus();
         public Version GetDownloadVersion() => Channel.GetDownloadVersion();
         void IDownloadMonitor.ConfigureMonitorCallbacks(CallbackState monitorCallbackState) => ((IDownloadMonitor)Channel).ConfigureMonitorCallbacks(monitorCallbackState);
