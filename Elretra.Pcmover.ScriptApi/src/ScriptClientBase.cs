@@ -60,6 +60,23 @@ namespace Elretra.Pcmover.ScriptApi
         {
         }
 
+        /// <summary>
+        /// Has the target's script NAME.cscs connect to its service (ConnectToNAME, then
+        /// GetNAMEConnectionStatus until it is no longer 2, for up to 30 seconds; 1 is connected),
+        /// then follows the events of its object nameEvents.
+        /// </summary>
+        protected void ConnectTargetScript(string name, string serviceName)
+        {
+            ChannelBase.DoInvokeScript($"include(\"{name}.cscs\");", true);
+            ChannelBase.DoInvokeScript($"ConnectTo{name}();", true);
+            if (!ChannelBase.DoPoll($"Get{name}ConnectionStatus();", status => status != "2", TimeSpan.FromSeconds(30), true, out var status))
+                ThrowCommunicationException("Time out attempting to connect to " + serviceName, null);
+            if (status != "1")
+                ThrowCommunicationException("Unable to connect to " + serviceName, null);
+            GetPendingEventsScript = $"{name.ToLowerInvariant()}Events.GetPendingEvents();";
+            StartEventPolling();
+        }
+
         protected void ThrowCommunicationException(string message, Exception inner)
         {
             throw new CommunicationException(message, inner);

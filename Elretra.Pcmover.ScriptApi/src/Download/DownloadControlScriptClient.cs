@@ -39,17 +39,7 @@ namespace Elretra.Pcmover.ScriptApi.Download
         /// <summary>
         /// Connects the target's script to the download service there, then follows its events.
         /// </summary>
-        protected override void FinishOpen()
-        {
-            ChannelBase.DoInvokeScript("include(\"Download.cscs\");", true);
-            ChannelBase.DoInvokeScript("ConnectToDownload();", true);
-            if (!ChannelBase.DoPoll("GetDownloadConnectionStatus();", status => status != "2", TimeSpan.FromSeconds(30), true, out var status))
-                ThrowCommunicationException("Time out attempting to connect to the download service", null);
-            if (status != "1")
-                ThrowCommunicationException("Unable to connect to the download service", null);
-            GetPendingEventsScript = "downloadEvents.GetPendingEvents();";
-            StartEventPolling();
-        }
+        protected override void FinishOpen() => ConnectTargetScript("Download", "the download service");
 
         /// <summary>
         /// The event lines that the target's download object writes for its callbacks.

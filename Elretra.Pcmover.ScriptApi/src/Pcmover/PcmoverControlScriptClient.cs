@@ -44,17 +44,7 @@ namespace Elretra.Pcmover.ScriptApi.Pcmover
         /// <summary>
         /// Connects the target's script to the engine there, then follows its events.
         /// </summary>
-        protected override void FinishOpen()
-        {
-            ChannelBase.DoInvokeScript("include(\"Pcmover.cscs\");", true);
-            ChannelBase.DoInvokeScript("ConnectToPcmover();", true);
-            if (!ChannelBase.DoPoll("GetPcmoverConnectionStatus();", status => status != "2", TimeSpan.FromSeconds(30), true, out var status))
-                ThrowCommunicationException("Time out attempting to connect to PCmover", null);
-            if (status != "1")
-                ThrowCommunicationException("Unable to connect to PCmover", null);
-            GetPendingEventsScript = "pcmoverEvents.GetPendingEvents();";
-            StartEventPolling();
-        }
+        protected override void FinishOpen() => ConnectTargetScript("Pcmover", "PCmover");
 
         private static T Parse<T>(string text) where T : struct => ScriptResultToEnum<T>(text);
 
