@@ -26,13 +26,6 @@ namespace Elretra.Tests
     {
         private static readonly LlTraceSource Ts = new LlTraceSource("test");
 
-        private static void WaitUntil(Func<bool> condition, string what)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(100);
-            Assert.True(condition(), what);
-        }
-
         private static PcmMonitor Monitor(IPcmoverWcf wcf, IEventAggregator eventAggregator, string host, int year, string windows)
         {
             var address = new PcmoverEndpointAddress(PcmoverEndpointType.LoaderService, new EndpointAddress($"net.tcp://{host}/"), false);
@@ -55,14 +48,14 @@ namespace Elretra.Tests
             var selected = eventAggregator.GetEvent<SelectedComputersChanged>();
 
             selected.Publish(new SelectedComputersInfo { Monitors = new[] { newer }, DefaultPolicyPath = policyPath });
-            WaitUntil(() => vm.NumComputersSelected == 1, "one selected");
+            Wait.Until(() => vm.NumComputersSelected == 1, "one selected", 10);
             Assert.Null(vm.OldMon);
             Assert.Same(newer, vm.NewMon);
             Assert.Equal("Ann", vm.User);
 
             // The older Windows is the old computer, whichever was made first.
             selected.Publish(new SelectedComputersInfo { Monitors = new[] { newer, older }, DefaultPolicyPath = policyPath });
-            WaitUntil(() => vm.NumComputersSelected == 2, "two selected");
+            Wait.Until(() => vm.NumComputersSelected == 2, "two selected", 10);
             Assert.Same(older, vm.OldMon);
             Assert.Same(newer, vm.NewMon);
             Assert.True(older.ThisMachineInfo.IsOlderThan(newer.ThisMachineInfo));
@@ -71,7 +64,7 @@ namespace Elretra.Tests
 
             // The default policy's details stay for the next selection.
             selected.Publish(new SelectedComputersInfo());
-            WaitUntil(() => vm.NumComputersSelected == 0 || vm.PolicyPath == null, "none selected");
+            Wait.Until(() => vm.NumComputersSelected == 0 || vm.PolicyPath == null, "none selected", 10);
             Assert.Equal("Ann", vm.User);
             Assert.Equal("ann@example.com", vm.Email);
             older.Dispose();
@@ -91,7 +84,7 @@ namespace Elretra.Tests
             Assert.Equal(Environment.MachineName, engine.ThisMachine.FriendlyName);
             Assert.True(engine.StartInitialOldMachineActivities());
 
-            WaitUntil(() => mon.Activities.Count == 3, "three activities");
+            Wait.Until(() => mon.Activities.Count == 3, "three activities", 10);
             Assert.Equal(new[] { ActivityType.AppInventory, ActivityType.Discovery, ActivityType.Listen },
                 mon.Activities.Select(a => a.Info.Type).OrderBy(t => t).ToArray());
             Assert.Equal("TransferManager", engine.ControlInterface.GetAllPublicProperties()[PublicProperties.ControllerProperty]);

@@ -65,6 +65,19 @@ namespace Elretra.Tests
     /// A stand-in program (PcmoverEngine.exe, DownloadService.exe) run under Mono beside the
     /// tests, until disposed.
     /// </summary>
+    public static class Wait
+    {
+        /// <summary>
+        /// Asserts that the condition comes true within the seconds given.
+        /// </summary>
+        public static void Until(Func<bool> condition, string what, int seconds)
+        {
+            for (var i = 0; i < seconds * 10 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition(), what);
+        }
+    }
+
     public class StandInProcess : IDisposable
     {
         private readonly Process _process;

@@ -47,13 +47,6 @@ namespace Elretra.Tests
             return container;
         }
 
-        private static void WaitUntil(Func<bool> condition, string what)
-        {
-            for (var i = 0; i < 300 && !condition(); i++)
-                Thread.Sleep(100);
-            Assert.True(condition(), what);
-        }
-
         [Fact]
         public async Task ComputerAddedByHandIsWatchedUntilRemoved()
         {
@@ -71,24 +64,24 @@ namespace Elretra.Tests
                     Assert.True(computers.AddComputer("localhost", SchemeHelper.ConnectionType.Wcf));
                     var mon = Assert.Single(monitors.GetMonitorList());
                     Assert.Equal("LOCALHOST", mon.HostName);
-                    WaitUntil(() => mon.ThisMachineInfo != null, "loader info");
+                    Wait.Until(() => mon.ThisMachineInfo != null, "loader info", 30);
                     Assert.Equal(State.UseLoadState, mon.MonitorState.State);
                     Assert.Equal(LoadState.NotLoaded, mon.MonitorState.LoadState);
                     Assert.Equal(Environment.MachineName, mon.MachineName);
 
                     // The engine's and the download service's endpoints, as once the loader is ready.
                     computers.AddPcmoverEndpoints("localhost");
-                    WaitUntil(() => mon.MonitorState.State == State.UsePcmoverState && mon.MonitorState.PcmoverState == PcmoverState.Idle, "engine state");
+                    Wait.Until(() => mon.MonitorState.State == State.UsePcmoverState && mon.MonitorState.PcmoverState == PcmoverState.Idle, "engine state", 30);
                     Assert.False(mon.MonitorState.HasController);
                     Assert.False(mon.MonitorState.DownloadStatusInfo.HasController);
 
                     // Another client becomes controller of the engine, then of the download service.
                     var control = (await mon.GetPcmoverControlConnectionAsync(new EngineCallback())).ControlInterface;
                     Assert.True(control.BecomeController(CallbackState.All));
-                    WaitUntil(() => mon.MonitorState.HasController, "engine controller");
+                    Wait.Until(() => mon.MonitorState.HasController, "engine controller", 30);
                     var download = DownloadTests.Connect(new DownloadTests.DownloadCallback());
                     Assert.True(download.BecomeController(CallbackState.Enable));
-                    WaitUntil(() => mon.MonitorState.DownloadStatusInfo.HasController, "download controller");
+                    Wait.Until(() => mon.MonitorState.DownloadStatusInfo.HasController, "download controller", 30);
                     download.Abort();
 
                     var removed = new List<PcmMonitor>();
@@ -112,7 +105,7 @@ namespace Elretra.Tests
             var monitors = (PcmMonitorCollection)Console(true).Resolve<IPcmMonitorCollection>();
             var mon = Assert.Single(monitors.GetMonitorList());
             Assert.Equal(Environment.MachineName.ToUpper(), mon.HostName);
-            WaitUntil(() => mon.MonitorState.State == State.UsePcmoverState && mon.MonitorState.PcmoverState == PcmoverState.Idle, "mock state");
+            Wait.Until(() => mon.MonitorState.State == State.UsePcmoverState && mon.MonitorState.PcmoverState == PcmoverState.Idle, "mock state", 30);
 
             var engine = new PcmMonitorClientEngine(mon, Ts);
             Assert.True((await engine.ConnectToControlAsync(new EngineCallback())).IsConnected);
@@ -120,7 +113,7 @@ namespace Elretra.Tests
             var policy = new PolicyInfo { PolicyString = "<policy>" + new string('x', 10000) + "</policy>" };
             Assert.True(engine.InitPcmover(PcmoverEdition.Enterprise, policy, out var error), error);
             Assert.Equal(policy.PolicyString, engine.ControlInterface.GetPolicy(new RequestedPage { StartIndex = 0, MaxCount = 100000 }));
-            WaitUntil(() => mon.MonitorState.PcmoverState == PcmoverState.Ready && mon.MonitorState.HasController, "mock engine initialized");
+            Wait.Until(() => mon.MonitorState.PcmoverState == PcmoverState.Ready && mon.MonitorState.HasController, "mock engine initialized", 30);
             monitors.Dispose();
         }
 
@@ -131,7 +124,7 @@ namespace Elretra.Tests
             var wcf = container.Resolve<IPcmoverWcf>();
             var monitors = (PcmMonitorCollection)container.Resolve<IPcmMonitorCollection>();
             var mon = monitors.GetMonitorList().Single();
-            WaitUntil(() => mon.MonitorState.PcmoverConnectionState == PcmMonitorState.ConnectionState.Succeeded, "connected");
+            Wait.Until(() => mon.MonitorState.PcmoverConnectionState == PcmMonitorState.ConnectionState.Succeeded, "connected", 30);
             var monitorEndpoint = mon.Model.Endpoints.PcmoverMonitorEndpoint;
 
             wcf.RemoveEndpoint(monitorEndpoint);
@@ -143,7 +136,7 @@ namespace Elretra.Tests
             Assert.False(mon.MonitorState.HasController);
 
             wcf.AddEndpointData(new PcmoverEndpointAddress(PcmoverEndpointType.PcmoverMonitor, monitorEndpoint, false));
-            WaitUntil(() => mon.MonitorState.HasController, "status read again");
+            Wait.Until(() => mon.MonitorState.HasController, "status read again", 30);
             monitors.Dispose();
         }
 
