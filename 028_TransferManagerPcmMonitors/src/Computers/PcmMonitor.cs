@@ -48,7 +48,6 @@ namespace TransferManager.PcmMonitors.Computers
         private readonly PcmoverDirectMonitorManager _pcmoverManager;
         private readonly DownloadDirectMonitorManager _downloadManager;
         private readonly AutoResetEvent _wakeEvent = new AutoResetEvent(false);
-        private readonly List<TransferMethodData> _transferMethods = new List<TransferMethodData>();
         private readonly Dictionary<string, string> _publicProperties = new Dictionary<string, string>();
         private volatile bool _disposed;
 
@@ -76,7 +75,6 @@ namespace TransferManager.PcmMonitors.Computers
             PcmServiceEventAggregator.GetEvent<MonitorProgress>().Subscribe(OnProgress);
             PcmServiceEventAggregator.GetEvent<MonitorMachineChanged>().Subscribe(c => OnItemChanged(Machines, c, m => m.Handle));
             PcmServiceEventAggregator.GetEvent<MonitorTaskChanged>().Subscribe(c => OnItemChanged(Tasks, c, t => t.Handle));
-            PcmServiceEventAggregator.GetEvent<MonitorTransferMethodChanged>().Subscribe(c => OnItemChanged(_transferMethods, c, t => t.Handle));
             PcmServiceEventAggregator.GetEvent<MonitorPublicPropertyChanged>().Subscribe(OnPublicPropertyChanged);
             PcmServiceEventAggregator.GetEvent<DownloadMonitorUpdateStatusInfo>().Subscribe(s => MonitorState.DownloadStatusInfo = s);
             EventAggregator?.GetEvent<PcmMonitorEvents.LoadStateChanged>().Subscribe(m => _wakeEvent.Set(), filter: m => m == this);
@@ -261,7 +259,6 @@ namespace TransferManager.PcmMonitors.Computers
                 Activities.Clear();
                 Machines.Clear();
                 Tasks.Clear();
-                _transferMethods.Clear();
                 _publicProperties.Clear();
             }
         }
@@ -352,9 +349,6 @@ namespace TransferManager.PcmMonitors.Computers
                 Analysis = new PcmoverServiceAnalysis
                 {
                     PcmoverInfo = MonitorState.PcmoverStatusInfo,
-                    Machines = Machines.ToList(),
-                    Tasks = Tasks.ToList(),
-                    TransferMethods = _transferMethods.ToList(),
                     Activities = Activities.Select(a => a.Info).ToList(),
                     PublicProperties = new Dictionary<string, string>(_publicProperties)
                 };
