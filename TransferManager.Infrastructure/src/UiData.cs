@@ -83,10 +83,7 @@ namespace TransferManager.Infrastructure
     {
         bool IsDrivingAnyTransfers { get; }
     }
-}
 
-namespace TransferManager.Infrastructure
-{
     /// <summary>
     /// A view model that is told when its view has loaded.
     /// </summary>
@@ -94,10 +91,7 @@ namespace TransferManager.Infrastructure
     {
         void OnLoaded(System.Windows.Controls.UserControl view);
     }
-}
 
-namespace TransferManager.Infrastructure
-{
     /// <summary>
     /// A power action for one EMA computer.
     /// </summary>
