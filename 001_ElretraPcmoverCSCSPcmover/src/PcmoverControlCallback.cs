@@ -43,6 +43,14 @@ namespace Elretra.Pcmover.CSCS.Pcmover
         /// Forwards the machine passed when the direction is set, and records its net name and
         /// IsOld flag.
         /// </summary>
+        public virtual void OnConnectionEvent(int connectionActivityHandle, ConnectionInfo connectionInfo, ConnectionEvent connectionEvent)
+        {
+            if (Events.CollectEvents)
+            {
+                Events.QueueEvent($"{nameof(OnConnectionEvent)}:{connectionActivityHandle},{connectionEvent},{connectionInfo?.MachineInfo?.FriendlyName}");
+            }
+        }
+
         public virtual void OnSetDirection(ConnectableMachine machine)
         {
             var callback = _controlCallbacks?.OnSetDirection;

@@ -28,7 +28,7 @@ namespace ClientEngineModule.Infrastructure
             "{F42EE2D3-909F-4907-8871-4C22FC0BF756}",
             "{A0C69A99-21C8-4671-8703-7934162FCF1D}",
             "{0DDD015D-B06C-45D5-8C4C-F59713854639}",
-            "{35286A68-3C57-41A1-BBB1-0EAE73d76C95}",
+            "{35286A68-3C57-41A1-BBB1-0EAE73D76C95}",
             "{7D83EE9B-2244-4E70-B1F5-5393042AF1E4}"
         };
         public void InitGroups(IPCmoverEngine engine)

@@ -391,6 +391,7 @@ namespace ClientEngineModule.Infrastructure
             _thisAppInvAmountRequirement = AppInventoryAmount.None;
             _applicationList = new List<ApplicationInfo>();
             _diskCategoryManager.Reset();
+            ThisMachineDriveSpace = null;
             Drives = null;
             MiscSettingsData = null;
             Users = null;

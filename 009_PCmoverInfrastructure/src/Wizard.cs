@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using Elretra.Pcmover.Contracts;
@@ -43,6 +44,8 @@ namespace PCmover.Infrastructure
     public interface IPCmoverEngine
     {
         Task<bool> ConnectToPcmoverServiceAsync();
+
+        IEnumerable<ApplicationInfo> ApplicationList { get; }
     }
 
     /// <summary>

@@ -73,6 +73,11 @@ namespace Elretra.PcmoverUnified.Contracts
             _pcmoverControlCallback?.OnDiscoveredMachine(discoveryActivityHandle, machine);
         }
 
+        void IPcmoverControlCallback.OnConnectionEvent(int connectionActivityHandle, ConnectionInfo connectionInfo, ConnectionEvent connectionEvent)
+        {
+            _pcmoverControlCallback?.OnConnectionEvent(connectionActivityHandle, connectionInfo, connectionEvent);
+        }
+
         void IPcmoverControlCallback.OnSetDirection(ConnectableMachine machine)
         {
             _pcmoverControlCallback?.OnSetDirection(machine);

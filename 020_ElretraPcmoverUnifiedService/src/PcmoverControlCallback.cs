@@ -35,6 +35,11 @@ namespace Elretra.PcmoverUnified.Service
             _ccsd.CallControlCallback(cb => cb.OnDiscoveredMachine(discoveryActivityHandle, machine));
         }
 
+        void IPcmoverControlCallback.OnConnectionEvent(int connectionActivityHandle, ConnectionInfo connectionInfo, ConnectionEvent connectionEvent)
+        {
+            _ccsd.CallControlCallback(cb => cb.OnConnectionEvent(connectionActivityHandle, connectionInfo, connectionEvent));
+        }
+
         void IPcmoverControlCallback.OnSetDirection(ConnectableMachine machine)
         {
             _ccsd.CallControlCallback(cb => cb.OnSetDirection(machine));

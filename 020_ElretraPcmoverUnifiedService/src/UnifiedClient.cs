@@ -455,6 +455,54 @@ namespace Elretra.PcmoverUnified.Service
             return PcmoverControl.AddRemoteMachine(machine, discoveryId, bSecure);
         }
 
+        SerialNumberInfo IPcmoverControl.GetSerialNumberInfo(string serialNumber, int validationType, string subEditionId)
+        {
+            VerifyPcmoverControl();
+            return PcmoverControl.GetSerialNumberInfo(serialNumber, validationType, subEditionId);
+        }
+
+        ActivityInfo IPcmoverControl.CreateConnectionActivity(ConnectionActivityParameters connectionParams)
+        {
+            VerifyPcmoverControl();
+            return PcmoverControl.CreateConnectionActivity(connectionParams);
+        }
+
+        ActivityInfo IPcmoverControl.CreateReceiverActivity(int transferMethodHandle)
+        {
+            VerifyPcmoverControl();
+            return PcmoverControl.CreateReceiverActivity(transferMethodHandle);
+        }
+
+        IEnumerable<ConnectionCandidate> IPcmoverControl.GetConnectionCandidates(int connectionActivityHandle)
+        {
+            VerifyPcmoverControl();
+            return PcmoverControl.GetConnectionCandidates(connectionActivityHandle);
+        }
+
+        bool IPcmoverControl.AddMachine(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            VerifyPcmoverControl();
+            return PcmoverControl.AddMachine(connectionActivityHandle, connectionInfo);
+        }
+
+        bool IPcmoverControl.SetRoles(int connectionActivityHandle, ConnectionInfo connectionInfo, CommandRole localRole, TransferRole remoteRole)
+        {
+            VerifyPcmoverControl();
+            return PcmoverControl.SetRoles(connectionActivityHandle, connectionInfo, localRole, remoteRole);
+        }
+
+        bool IPcmoverControl.PrepareConnectionForTransfer(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            VerifyPcmoverControl();
+            return PcmoverControl.PrepareConnectionForTransfer(connectionActivityHandle, connectionInfo);
+        }
+
+        SslInfo IPcmoverControl.GetConnectionSslInfo(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            VerifyPcmoverControl();
+            return PcmoverControl.GetConnectionSslInfo(connectionActivityHandle, connectionInfo);
+        }
+
         ActivityInfo IPcmoverControl.CreateExpandSnapshotActivity(ExpandSnapshotActivityParameters esaParameters)
         {
             VerifyPcmoverControl();

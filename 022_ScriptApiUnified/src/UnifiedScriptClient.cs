@@ -396,6 +396,46 @@ namespace ScriptApi.Unified
             return PcmoverControlChannel.AddRemoteMachine(machine, discoveryId, bSecure);
         }
 
+        SerialNumberInfo IPcmoverControl.GetSerialNumberInfo(string serialNumber, int validationType, string subEditionId)
+        {
+            return PcmoverControlChannel.GetSerialNumberInfo(serialNumber, validationType, subEditionId);
+        }
+
+        ActivityInfo IPcmoverControl.CreateConnectionActivity(ConnectionActivityParameters connectionParams)
+        {
+            return PcmoverControlChannel.CreateConnectionActivity(connectionParams);
+        }
+
+        ActivityInfo IPcmoverControl.CreateReceiverActivity(int transferMethodHandle)
+        {
+            return PcmoverControlChannel.CreateReceiverActivity(transferMethodHandle);
+        }
+
+        IEnumerable<ConnectionCandidate> IPcmoverControl.GetConnectionCandidates(int connectionActivityHandle)
+        {
+            return PcmoverControlChannel.GetConnectionCandidates(connectionActivityHandle);
+        }
+
+        bool IPcmoverControl.AddMachine(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            return PcmoverControlChannel.AddMachine(connectionActivityHandle, connectionInfo);
+        }
+
+        bool IPcmoverControl.SetRoles(int connectionActivityHandle, ConnectionInfo connectionInfo, CommandRole localRole, TransferRole remoteRole)
+        {
+            return PcmoverControlChannel.SetRoles(connectionActivityHandle, connectionInfo, localRole, remoteRole);
+        }
+
+        bool IPcmoverControl.PrepareConnectionForTransfer(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            return PcmoverControlChannel.PrepareConnectionForTransfer(connectionActivityHandle, connectionInfo);
+        }
+
+        SslInfo IPcmoverControl.GetConnectionSslInfo(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            return PcmoverControlChannel.GetConnectionSslInfo(connectionActivityHandle, connectionInfo);
+        }
+
         ActivityInfo IPcmoverControl.CreateSaveSnapshotActivity(int fileTransferMethodHandle, int machineHandle)
         {
             return PcmoverControlChannel.CreateSaveSnapshotActivity(fileTransferMethodHandle, machineHandle);

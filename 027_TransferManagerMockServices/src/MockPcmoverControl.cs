@@ -1344,6 +1344,50 @@ namespace TransferManager.MockServices
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The mock has no licence server behind it, so every serial number is refused.
+        /// </summary>
+        public SerialNumberInfo GetSerialNumberInfo(string serialNumber, int validationType, string subEditionId)
+        {
+            VerifyControl();
+            return new SerialNumberInfo { Result = SerialNumberInfoResult.Invalid };
+        }
+
+        public ActivityInfo CreateConnectionActivity(ConnectionActivityParameters connectionParams)
+        {
+            throw new NotImplementedException();
+        }
+
+        public ActivityInfo CreateReceiverActivity(int transferMethodHandle)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<ConnectionCandidate> GetConnectionCandidates(int connectionActivityHandle)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool AddMachine(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool SetRoles(int connectionActivityHandle, ConnectionInfo connectionInfo, CommandRole localRole, TransferRole remoteRole)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool PrepareConnectionForTransfer(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            throw new NotImplementedException();
+        }
+
+        public SslInfo GetConnectionSslInfo(int connectionActivityHandle, ConnectionInfo connectionInfo)
+        {
+            throw new NotImplementedException();
+        }
+
         public AuthorizationRequestData GetAuthorizationData()
         {
             throw new NotImplementedException();

@@ -154,10 +154,16 @@ namespace TransferManager.MockServices
 
         /// <summary>
         /// The snapshot is taken once the controller answers OK (1) to its message box; Cancel (2)
-        /// ends the activity.
+        /// ends the activity. The computer of the snapshot becomes one of the engine's machines.
         /// </summary>
-        protected override bool Prepare() =>
-            Service.AskController(reply => cb => cb.UiMessageBox(reply, "Start PCmover on the other computer, then choose OK.", 1, 0, 1), 1) == 1;
+        protected override bool Prepare()
+        {
+            if (Service.AskController(reply => cb => cb.UiMessageBox(reply, "Start PCmover on the other computer, then choose OK.", 1, 0, 1), 1) != 1)
+                return false;
+            var machine = new ServiceMachine($"Snapshot{TransferMethods[0].Handle}");
+            machine.Handle = Service.Machines.Add(machine);
+            return true;
+        }
     }
 
     public class BuildChangeListsServiceActivity : TransferMethodsServiceActivity

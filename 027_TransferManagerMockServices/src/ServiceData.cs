@@ -85,6 +85,7 @@ namespace TransferManager.MockServices
         {
             Handle = Handle,
             SourceMachineHandle = SrcServiceMachine?.Handle ?? 0,
+            TaskType = TaskType,
             DestMachineHandle = DstServiceMachine?.Handle ?? 0
         };
     }

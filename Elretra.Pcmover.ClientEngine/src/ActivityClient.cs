@@ -98,6 +98,29 @@ namespace Elretra.Pcmover.ClientEngine
     }
 
     /// <summary>
+    /// Follows a connection activity; each connection that it makes is handed to the delegate.
+    /// </summary>
+    public class ConnectionActivityClient : ActivityClient
+    {
+        public delegate void ConnectionReadyDelegate(ConnectionInfo connectionInfo);
+
+        private readonly ConnectionReadyDelegate _connectionReady;
+
+        public ConnectionActivityClient(IPcmoverClientEngine engine, ConnectionReadyDelegate connectionReady) : base(engine)
+        {
+            _connectionReady = connectionReady;
+        }
+
+        public void OnConnectionEvent(ConnectionInfo connectionInfo, ConnectionEvent connectionEvent)
+        {
+            if (connectionEvent == ConnectionEvent.Connected)
+            {
+                _connectionReady?.Invoke(connectionInfo);
+            }
+        }
+    }
+
+    /// <summary>
     /// An engine's activity clients; changes and progress go to the client of the activity.
     /// </summary>
     public class ActivityClientCollection : List<ActivityClient>

@@ -38,6 +38,11 @@ namespace Elretra.Pcmover.ClientEngine
 
         public PcmoverServiceAnalysis ServiceData { get; set; }
 
+        /// <summary>
+        /// What the engine calls back on this client's control channel.
+        /// </summary>
+        public IPcmoverControlCallback PcmoverControlCallback { get; protected set; }
+
         public MachineData ThisMachine { get; set; }
 
         /// <summary>
@@ -98,6 +103,27 @@ namespace Elretra.Pcmover.ClientEngine
                 handles.Add(handle);
             }
             return handles;
+        }
+
+        /// <summary>
+        /// Runs a call to the engine; a lost channel goes to OnCommunicationException instead of
+        /// to the caller.
+        /// </summary>
+        public void CatchCommEx(Action action, string caller)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException)
+            {
+                Ts.TraceException(ex, caller);
+                OnCommunicationException(ex);
+            }
+        }
+
+        public virtual void OnCommunicationException(Exception ex)
+        {
         }
 
         public string GetDefaultCertificateName() => ControlInterface.GetDefaultCertificateName();

@@ -178,6 +178,7 @@ namespace Elretra.Pcmover.Contracts
     public enum SerialNumberInfoResult
     {
         Valid,
+        Invalid,
         ProxyPopupCredentialsNeeded
     }
 

@@ -50,6 +50,7 @@ namespace Elretra.Pcmover.Contracts
         [OperationContract] string GetPolicy(RequestedPage page);
         [OperationContract] SecurityProductsData GetSecurityProducts();
         [OperationContract] SerialNumberInfo GetSerialNumberInfo(string serialNumber);
+        [OperationContract(Name = "GetSerialNumberInfoForEdition")] SerialNumberInfo GetSerialNumberInfo(string serialNumber, int validationType, string subEditionId);
         [OperationContract] SslInfo GetSslInfo(int networkTransferMethodHandle);
         [OperationContract] DateTime GetUndoTime();
         [OperationContract] uint GetValidNetworkAdapterCount();
@@ -113,6 +114,13 @@ namespace Elretra.Pcmover.Contracts
         [OperationContract] string GetDefaultCertificateName();
         [OperationContract] bool AddRemoteMachine(ConnectableMachine machine, string discoveryId, bool bSecure);
         [OperationContract] bool SetDirection(ConnectableMachine remoteMachine);
+        [OperationContract] ActivityInfo CreateConnectionActivity(ConnectionActivityParameters connectionParams);
+        [OperationContract] ActivityInfo CreateReceiverActivity(int transferMethodHandle);
+        [OperationContract] IEnumerable<ConnectionCandidate> GetConnectionCandidates(int connectionActivityHandle);
+        [OperationContract] bool AddMachine(int connectionActivityHandle, ConnectionInfo connectionInfo);
+        [OperationContract] bool SetRoles(int connectionActivityHandle, ConnectionInfo connectionInfo, CommandRole localRole, TransferRole remoteRole);
+        [OperationContract] bool PrepareConnectionForTransfer(int connectionActivityHandle, ConnectionInfo connectionInfo);
+        [OperationContract] SslInfo GetConnectionSslInfo(int connectionActivityHandle, ConnectionInfo connectionInfo);
         [OperationContract] bool TaskPostAlerts(int taskHandle, TaskAlertData.AlertType alertType, TaskAlertData interactiveAlert, string statusMessage);
     }
 }

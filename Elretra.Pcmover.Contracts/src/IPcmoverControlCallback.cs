@@ -11,6 +11,7 @@ namespace Elretra.Pcmover.Contracts
     {
         [OperationContract(IsOneWay = true)] void OnDiscoveredMachine(int discoveryActivityHandle, ConnectableMachine machine);
         [OperationContract(IsOneWay = true)] void OnSetDirection(ConnectableMachine machine);
+        [OperationContract(IsOneWay = true)] void OnConnectionEvent(int connectionActivityHandle, ConnectionInfo connectionInfo, ConnectionEvent connectionEvent);
         [OperationContract(IsOneWay = true)] void UiAssignMissingPassword(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, UserDetail detail);
         [OperationContract(IsOneWay = true)] void UiAuthorizationError(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, ValidationResult validationResult);
         [OperationContract(IsOneWay = true)] void UiCheckDiskSpace(int replyHandle, ActivityInfo activityInfo, List<DriveSpaceRequired> requiredList);

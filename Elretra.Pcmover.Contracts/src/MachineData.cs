@@ -39,6 +39,13 @@ namespace Elretra.Pcmover.Contracts
         public ulong Required { get; set; }
     }
 
+    public class DriveSpaceAndNeeded
+    {
+        public string Drive { get; set; }
+        public ulong Required { get; set; }
+        public ulong Available { get; set; }
+    }
+
     public class WindowsVersionData
     {
         public string VersionString { get; set; }
@@ -49,8 +56,17 @@ namespace Elretra.Pcmover.Contracts
         public string Name { get; set; }
     }
 
+    [System.Runtime.Serialization.KnownType(typeof(ContainerInfo))]
     public class TransferrableCategoryDefinition : CategoryDefinition
     {
+    }
+
+    /// <summary>
+    /// A category that is one folder; a drive's root has a path of up to three characters.
+    /// </summary>
+    public class ContainerInfo : TransferrableCategoryDefinition
+    {
+        public string FullPath { get; set; }
     }
 
     public class CategoryParameters

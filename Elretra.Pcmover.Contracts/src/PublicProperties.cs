@@ -36,5 +36,10 @@ namespace Elretra.Pcmover.Contracts
     public static class PcmoverProperties
     {
         public static string TrueFalseValue(bool value) => value ? "True" : "False";
+
+        /// <summary>
+        /// The number that a property holds; null when it holds none.
+        /// </summary>
+        public static int? GetNullableInt(string value) => int.TryParse(value, out var i) ? i : (int?)null;
     }
 }

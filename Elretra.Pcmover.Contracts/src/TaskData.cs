@@ -6,6 +6,7 @@ namespace Elretra.Pcmover.Contracts
     public class PcmTaskData
     {
         public int Handle { get; set; }
+        public PcmTaskType TaskType { get; set; }
         public int SourceMachineHandle { get; set; }
         public int DestMachineHandle { get; set; }
     }

@@ -3,6 +3,7 @@ namespace Elretra.Pcmover.Contracts
     public class TransferMethodData
     {
         public int Handle { get; set; }
+        public ConnectionInfo Connection { get; set; }
     }
 
     public class NetworkTransferMethodInfo

@@ -20,9 +20,16 @@ namespace Elretra.Pcmover.Proxies
     }
 
     /// <summary>
+    /// A control client of either kind, with the channel's state.
+    /// </summary>
+    public interface IPcmoverControlClient : IPcmoverControl, ICommunicationObject
+    {
+    }
+
+    /// <summary>
     /// Duplex client of the control contract or of one derived from it.
     /// </summary>
-    public class PcmoverControlClient<TChannel> : PcmoverMonitorClient<TChannel>, IPcmoverControl
+    public class PcmoverControlClient<TChannel> : PcmoverMonitorClient<TChannel>, IPcmoverControlClient
         where TChannel : class, IPcmoverControl
     {
         public PcmoverControlClient(InstanceContext callbackInstance, Binding binding, EndpointAddress remoteAddress)
@@ -130,6 +137,14 @@ namespace Elretra.Pcmover.Proxies
         public string GetDefaultCertificateName() => Channel.GetDefaultCertificateName();
         public bool AddRemoteMachine(ConnectableMachine machine, string discoveryId, bool bSecure) => Channel.AddRemoteMachine(machine, discoveryId, bSecure);
         public bool SetDirection(ConnectableMachine remoteMachine) => Channel.SetDirection(remoteMachine);
+        public SerialNumberInfo GetSerialNumberInfo(string serialNumber, int validationType, string subEditionId) => Channel.GetSerialNumberInfo(serialNumber, validationType, subEditionId);
+        public ActivityInfo CreateConnectionActivity(ConnectionActivityParameters connectionParams) => Channel.CreateConnectionActivity(connectionParams);
+        public ActivityInfo CreateReceiverActivity(int transferMethodHandle) => Channel.CreateReceiverActivity(transferMethodHandle);
+        public IEnumerable<ConnectionCandidate> GetConnectionCandidates(int connectionActivityHandle) => Channel.GetConnectionCandidates(connectionActivityHandle);
+        public bool AddMachine(int connectionActivityHandle, ConnectionInfo connectionInfo) => Channel.AddMachine(connectionActivityHandle, connectionInfo);
+        public bool SetRoles(int connectionActivityHandle, ConnectionInfo connectionInfo, CommandRole localRole, TransferRole remoteRole) => Channel.SetRoles(connectionActivityHandle, connectionInfo, localRole, remoteRole);
+        public bool PrepareConnectionForTransfer(int connectionActivityHandle, ConnectionInfo connectionInfo) => Channel.PrepareConnectionForTransfer(connectionActivityHandle, connectionInfo);
+        public SslInfo GetConnectionSslInfo(int connectionActivityHandle, ConnectionInfo connectionInfo) => Channel.GetConnectionSslInfo(connectionActivityHandle, connectionInfo);
         public bool TaskPostAlerts(int taskHandle, TaskAlertData.AlertType alertType, TaskAlertData interactiveAlert, string statusMessage) => Channel.TaskPostAlerts(taskHandle, alertType, interactiveAlert, statusMessage);
     }
 }

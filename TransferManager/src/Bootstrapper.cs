@@ -1,4 +1,6 @@
 using System.Windows;
+using ClientEngineModule.Scr;
+using ClientEngineModule.Wcf;
 using Elretra.Tools.Helpers;
 using Prism.Unity;
 using TransferManager.Computers;
@@ -31,6 +33,8 @@ namespace TransferManager
         protected override void ConfigureModuleCatalog()
         {
             ModuleCatalog
+                .AddModule(typeof(ClientEngineWcfModule))
+                .AddModule(typeof(ClientEngineScrModule))
                 .AddModule(typeof(ServicesModule))
                 .AddModule(typeof(MockServicesModule))
                 .AddModule(typeof(PcmMonitorsModule))

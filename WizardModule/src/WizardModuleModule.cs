@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using Elretra.Pcmover.Contracts;
 using Elretra.Tools.Helpers;
@@ -67,7 +71,32 @@ namespace WizardModule
             if (policy == null)
                 return false;
             container.RegisterInstance(policy, new ContainerControlledLifetimeManager());
+            container.RegisterType<IClientEngineCallback, ReportWriter>(new ContainerControlledLifetimeManager());
             return true;
+        }
+    }
+
+    /// <summary>
+    /// Saves the wizard's reports in its report folder, where the console shows them.
+    /// </summary>
+    public class ReportWriter : IClientEngineCallback
+    {
+        private readonly IUnityContainer _container;
+
+        public ReportWriter(IUnityContainer container)
+        {
+            _container = container;
+        }
+
+        /// <summary>
+        /// The applications that the engine's application list holds now, as XML.
+        /// </summary>
+        public void SaveApplicationsReport(string reportName)
+        {
+            var applications = _container.Resolve<IPCmoverEngine>().ApplicationList.Select(a => a.Data).ToList();
+            var path = Path.Combine(_container.Resolve<WizardParameters>().ReportFolder, reportName + ".xml");
+            using (var file = File.Create(path))
+                new DataContractSerializer(typeof(List<ApplicationData>)).WriteObject(file, applications);
         }
     }
 }

@@ -42,6 +42,7 @@ namespace Elretra.Tests
         public void TransferMethodChanged(TransferMethodData transferMethodData, MonitorChangeType change) => _events.Add(transferMethodData);
         public void OnDiscoveredMachine(int discoveryActivityHandle, ConnectableMachine machine) => _events.Add(machine);
         public void OnSetDirection(ConnectableMachine machine) => _events.Add(machine);
+        public void OnConnectionEvent(int connectionActivityHandle, ConnectionInfo connectionInfo, ConnectionEvent connectionEvent) => _events.Add(connectionInfo);
         public void UiAssignMissingPassword(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, UserDetail detail) => _events.Add(replyHandle);
         public void UiAuthorizationError(int replyHandle, ActivityInfo activityInfo, int transferTaskHandle, ValidationResult validationResult) => _events.Add(replyHandle);
         public void UiCheckDiskSpace(int replyHandle, ActivityInfo activityInfo, List<DriveSpaceRequired> requiredList) => _events.Add(replyHandle);

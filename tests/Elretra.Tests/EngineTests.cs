@@ -13,7 +13,7 @@ namespace Elretra.Tests
 {
     public class EngineTests
     {
-        private static PcmoverControlClient Connect(EngineCallback callback)
+        internal static PcmoverControlClient Connect(EngineCallback callback)
         {
             var endpoint = new PcmoverControlEndpoint(new ServiceBindingFactories_Framework());
             endpoint.Binding = endpoint.CreateBindingFromType(typeof(NetTcpBinding));

@@ -33,7 +33,7 @@ namespace Elretra.Tests
         /// <summary>
         /// An EMA address of this machine, as logged on to the EMA server.
         /// </summary>
-        private static Uri EmaAddress(string path)
+        internal static Uri EmaAddress(string path)
         {
             EMAdata.server = "https://ema.example";
             EMAdata.username = "user";

@@ -83,6 +83,13 @@ namespace TransferManager.PcmMonitors.Computers
         public void OnDiscoveredMachine(int discoveryActivityHandle, ConnectableMachine machine) =>
             EventAggregator.GetEvent<ConnectableMachineStatusEvent>().Publish(machine);
 
+        /// <summary>
+        /// The console makes no connection activities, so it has none to follow.
+        /// </summary>
+        public void OnConnectionEvent(int connectionActivityHandle, ConnectionInfo connectionInfo, ConnectionEvent connectionEvent)
+        {
+        }
+
         public void OnSetDirection(ConnectableMachine machine) =>
             EventAggregator.GetEvent<ConnectableMachineStatusEvent>().Publish(machine);
 

@@ -219,6 +219,14 @@ namespace Elretra.Pcmover.ScriptApi.Pcmover
         public string GetDefaultCertificateName() => Call<string>(ScriptObject, nameof(GetDefaultCertificateName));
         public bool AddRemoteMachine(ConnectableMachine machine, string discoveryId, bool bSecure) => Call<bool>(ScriptObject, nameof(AddRemoteMachine), machine, discoveryId, bSecure);
         public bool SetDirection(ConnectableMachine remoteMachine) => Call<bool>(ScriptObject, nameof(SetDirection), remoteMachine);
+        public SerialNumberInfo GetSerialNumberInfo(string serialNumber, int validationType, string subEditionId) => Call<SerialNumberInfo>(ScriptObject, nameof(GetSerialNumberInfo), serialNumber, validationType, subEditionId);
+        public ActivityInfo CreateConnectionActivity(ConnectionActivityParameters connectionParams) => Call<ActivityInfo>(ScriptObject, nameof(CreateConnectionActivity), connectionParams);
+        public ActivityInfo CreateReceiverActivity(int transferMethodHandle) => Call<ActivityInfo>(ScriptObject, nameof(CreateReceiverActivity), transferMethodHandle);
+        public IEnumerable<ConnectionCandidate> GetConnectionCandidates(int connectionActivityHandle) => Call<IEnumerable<ConnectionCandidate>>(ScriptObject, nameof(GetConnectionCandidates), connectionActivityHandle);
+        public bool AddMachine(int connectionActivityHandle, ConnectionInfo connectionInfo) => Call<bool>(ScriptObject, nameof(AddMachine), connectionActivityHandle, connectionInfo);
+        public bool SetRoles(int connectionActivityHandle, ConnectionInfo connectionInfo, CommandRole localRole, TransferRole remoteRole) => Call<bool>(ScriptObject, nameof(SetRoles), connectionActivityHandle, connectionInfo, localRole, remoteRole);
+        public bool PrepareConnectionForTransfer(int connectionActivityHandle, ConnectionInfo connectionInfo) => Call<bool>(ScriptObject, nameof(PrepareConnectionForTransfer), connectionActivityHandle, connectionInfo);
+        public SslInfo GetConnectionSslInfo(int connectionActivityHandle, ConnectionInfo connectionInfo) => Call<SslInfo>(ScriptObject, nameof(GetConnectionSslInfo), connectionActivityHandle, connectionInfo);
         public bool TaskPostAlerts(int taskHandle, TaskAlertData.AlertType alertType, TaskAlertData interactiveAlert, string statusMessage) => Call<bool>(ScriptObject, nameof(TaskPostAlerts), taskHandle, alertType, interactiveAlert, statusMessage);
         public void ConfigureMonitorCallbacks(CallbackState monitorCallbackState) => Call(ScriptObject, nameof(ConfigureMonitorCallbacks), monitorCallbackState);
         public ActivityInfo GetActivityInfo(int activityHandle) => Call<ActivityInfo>(ScriptObject, nameof(GetActivityInfo), activityHandle);
