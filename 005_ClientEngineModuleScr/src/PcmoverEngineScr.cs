@@ -5,9 +5,7 @@ using Elretra.Pcmover.ScriptApi.Pcmover;
 using Elretra.Tools.Helpers;
 using PCmover.Infrastructure;
 using Prism.Events;
-using Prism.Modularity;
 using Unity;
-using Unity.Lifetime;
 
 namespace ClientEngineModule.Scr
 {
@@ -47,23 +45,12 @@ namespace ClientEngineModule.Scr
     }
 
     /// <summary>
-    /// Gives the console the script engine module; each wizard registers its engine in its own
-    /// container.
+    /// Gives the console the script engine module.
     /// </summary>
-    public class ClientEngineScrModule : IModule, IClientEngineScrModule
+    public class ClientEngineScrModule : ClientEngineModule<IClientEngineScrModule, PcmoverEngineScr>, IClientEngineScrModule
     {
-        private readonly IUnityContainer _container;
-
-        public ClientEngineScrModule(IUnityContainer container)
+        public ClientEngineScrModule(IUnityContainer container) : base(container)
         {
-            _container = container;
         }
-
-        public void Initialize() => _container.RegisterInstance<IClientEngineScrModule>(this, new ContainerControlledLifetimeManager());
-
-        public bool DeferredInitialize(IUnityContainer container) => true;
-
-        public void RegisterPcmoverEngine(IUnityContainer container) =>
-            container.RegisterType<IPCmoverEngine, PcmoverEngineScr>(new ContainerControlledLifetimeManager());
     }
 }

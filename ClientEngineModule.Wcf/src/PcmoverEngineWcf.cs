@@ -7,9 +7,7 @@ using Elretra.Tools.Helpers;
 using Elretra.Tools.Helpers.Wcf;
 using PCmover.Infrastructure;
 using Prism.Events;
-using Prism.Modularity;
 using Unity;
-using Unity.Lifetime;
 
 namespace ClientEngineModule.Wcf
 {
@@ -44,23 +42,12 @@ namespace ClientEngineModule.Wcf
     }
 
     /// <summary>
-    /// Gives the console the WCF engine module; each wizard registers its engine in its own
-    /// container.
+    /// Gives the console the WCF engine module.
     /// </summary>
-    public class ClientEngineWcfModule : IModule, IClientEngineWcfModule
+    public class ClientEngineWcfModule : ClientEngineModule<IClientEngineWcfModule, PcmoverEngineWcf>, IClientEngineWcfModule
     {
-        private readonly IUnityContainer _container;
-
-        public ClientEngineWcfModule(IUnityContainer container)
+        public ClientEngineWcfModule(IUnityContainer container) : base(container)
         {
-            _container = container;
         }
-
-        public void Initialize() => _container.RegisterInstance<IClientEngineWcfModule>(this, new ContainerControlledLifetimeManager());
-
-        public bool DeferredInitialize(IUnityContainer container) => true;
-
-        public void RegisterPcmoverEngine(IUnityContainer container) =>
-            container.RegisterType<IPCmoverEngine, PcmoverEngineWcf>(new ContainerControlledLifetimeManager());
     }
 }
