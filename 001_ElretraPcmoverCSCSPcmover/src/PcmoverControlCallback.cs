@@ -39,10 +39,6 @@ namespace Elretra.Pcmover.CSCS.Pcmover
 
         }
 
-        /// <summary>
-        /// Forwards the machine passed when the direction is set, and records its net name and
-        /// IsOld flag.
-        /// </summary>
         public virtual void OnConnectionEvent(int connectionActivityHandle, ConnectionInfo connectionInfo, ConnectionEvent connectionEvent)
         {
             if (Events.CollectEvents)
@@ -51,6 +47,10 @@ namespace Elretra.Pcmover.CSCS.Pcmover
             }
         }
 
+        /// <summary>
+        /// Forwards the machine passed when the direction is set, and records its net name and
+        /// IsOld flag.
+        /// </summary>
         public virtual void OnSetDirection(ConnectableMachine machine)
         {
             var callback = _controlCallbacks?.OnSetDirection;

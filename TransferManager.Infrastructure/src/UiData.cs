@@ -24,12 +24,12 @@ namespace TransferManager.Infrastructure
     /// </summary>
     public class ScriptData
     {
-        public string computerID;
-        public int scriptID;
-        public string interpeterID;
-        public string eventID;
-        public string scriptCommand;
-        public ScriptReturnedData scriptResult;
+        public string computerID { get; set; }
+        public int scriptID { get; set; }
+        public string interpeterID { get; set; }
+        public string eventID { get; set; }
+        public string scriptCommand { get; set; }
+        public ScriptReturnedData scriptResult { get; set; }
     }
 
     /// <summary>
@@ -98,6 +98,6 @@ namespace TransferManager.Infrastructure
     public class PowerData
     {
         public int powerIndex;
-        public string computerID;
+        public string computerID { get; set; }
     }
 }

@@ -23,15 +23,10 @@ namespace DownloadService
 
         public DownloadManager(LlTraceSource ts)
         {
-            Ts = ts;
             _monitors = new MonitorCallbackManager<IDownloadMonitorCallback>(ts);
             _controller = new ControlCallbackManager<IDownloadControlCallback>(
                 new ControlCallbackStateData<IDownloadControlCallback>(this) { ControllerName = "DownloadController" });
         }
-
-        public LlTraceSource Ts { get; }
-
-        public string DataFile { get; private set; }
 
         private static string SessionId => OperationContext.Current.SessionId;
 
@@ -129,7 +124,6 @@ namespace DownloadService
         public void SetDataFile(string DataFile)
         {
             VerifyControl();
-            this.DataFile = DataFile;
         }
 
         public void UpdateRunKey(string ValueName, string Value, bool Remove)

@@ -42,7 +42,6 @@ namespace Microsoft.ServiceBus
 
     public enum DiscoveryType
     {
-        Public,
         Private
     }
 
@@ -58,10 +57,7 @@ namespace Microsoft.ServiceBus
     {
         public ServiceRegistrySettings(DiscoveryType discoveryType)
         {
-            DiscoveryMode = discoveryType;
         }
-
-        public DiscoveryType DiscoveryMode { get; }
     }
 
     public class TransportClientEndpointBehavior : RelayEndpointBehavior
@@ -71,16 +67,9 @@ namespace Microsoft.ServiceBus
 
     public class TokenProvider
     {
-        private TokenProvider(string keyName)
-        {
-            KeyName = keyName;
-        }
-
-        public string KeyName { get; }
-
         public static TokenProvider CreateSharedAccessSignatureTokenProvider(string keyName, string sharedAccessKey)
         {
-            return new TokenProvider(keyName);
+            return new TokenProvider();
         }
     }
 

@@ -15,37 +15,25 @@ namespace Prism.Events
         BackgroundThread
     }
 
-    public class SubscriptionToken
-    {
-    }
-
     public abstract class EventBase
     {
-        private readonly List<(SubscriptionToken Token, ThreadOption Option, Action<object> Action)> _subscriptions =
-            new List<(SubscriptionToken, ThreadOption, Action<object>)>();
+        private readonly List<(ThreadOption Option, Action<object> Action)> _subscriptions =
+            new List<(ThreadOption, Action<object>)>();
 
         /// <summary>
         /// The UI thread's context, that UIThread subscribers are called on.
         /// </summary>
         public SynchronizationContext SynchronizationContext { get; set; }
 
-        protected SubscriptionToken InternalSubscribe(ThreadOption option, Action<object> action)
-        {
-            var token = new SubscriptionToken();
-            lock (_subscriptions)
-                _subscriptions.Add((token, option, action));
-            return token;
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
+        protected void InternalSubscribe(ThreadOption option, Action<object> action)
         {
             lock (_subscriptions)
-                _subscriptions.RemoveAll(s => s.Token == token);
+                _subscriptions.Add((option, action));
         }
 
         protected void InternalPublish(object payload)
         {
-            List<(SubscriptionToken Token, ThreadOption Option, Action<object> Action)> subscriptions;
+            List<(ThreadOption Option, Action<object> Action)> subscriptions;
             lock (_subscriptions)
                 subscriptions = _subscriptions.ToList();
             foreach (var subscription in subscriptions)
@@ -68,7 +56,7 @@ namespace Prism.Events
 
     public class PubSubEvent : EventBase
     {
-        public SubscriptionToken Subscribe(Action action, ThreadOption threadOption = ThreadOption.PublisherThread,
+        public void Subscribe(Action action, ThreadOption threadOption = ThreadOption.PublisherThread,
             bool keepSubscriberReferenceAlive = false) =>
             InternalSubscribe(threadOption, _ => action());
 
@@ -77,7 +65,7 @@ namespace Prism.Events
 
     public class PubSubEvent<TPayload> : EventBase
     {
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption = ThreadOption.PublisherThread,
+        public void Subscribe(Action<TPayload> action, ThreadOption threadOption = ThreadOption.PublisherThread,
             bool keepSubscriberReferenceAlive = false, Predicate<TPayload> filter = null) =>
             InternalSubscribe(threadOption, payload =>
             {

@@ -37,9 +37,7 @@ namespace System.Management.Instrumentation
 
     public enum InstrumentationType
     {
-        Instance,
-        Event,
-        Abstract
+        Event
     }
 
     [AttributeUsage(AttributeTargets.Class)]

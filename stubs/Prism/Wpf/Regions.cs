@@ -33,10 +33,6 @@ namespace Prism.Regions
         IRegion this[string regionName] { get; }
 
         void Add(IRegion region);
-
-        bool Remove(string regionName);
-
-        bool ContainsRegionWithName(string regionName);
     }
 
     public interface IRegionManager
@@ -191,10 +187,6 @@ namespace Prism.Regions
             foreach (var view in _owner.RegisteredViews(region.Name))
                 region.Add(view());
         }
-
-        public bool Remove(string regionName) => _regions.RemoveAll(r => r.Name == regionName) > 0;
-
-        public bool ContainsRegionWithName(string regionName) => _regions.Any(r => r.Name == regionName);
 
         public IEnumerator<IRegion> GetEnumerator() => _regions.ToList().GetEnumerator();
 
