@@ -98,6 +98,6 @@ namespace TransferManager.Infrastructure
     public class PowerData
     {
         public int powerIndex;
-        public string computerID { get; set; }
+        public string computerID;
     }
 }
