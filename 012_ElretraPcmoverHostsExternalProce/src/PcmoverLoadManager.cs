@@ -267,6 +267,8 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
             // Lock around state check.
             lock (_stateLock)
             {
+                EventWaitHandle notifyEvent = null;
+                ManualResetEvent notifyProcess = null;
                 try
                 {
                     Ts.TraceInformation("Processing Load request");
@@ -290,7 +292,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
 
                     // Create a signal (named event) for the Notify signal.
                     var notifyEventName = "PcmoverLoad.Notify." + guid;
-                    var notifyEvent = new EventWaitHandle(
+                    notifyEvent = new EventWaitHandle(
                         false,
                         EventResetMode.ManualReset,
                         notifyEventName);
@@ -328,7 +330,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                                 continue;
                             }
 
-                            startInfo.Environment.Add(key, entry.Value.ToString());
+                            startInfo.Environment[key] = entry.Value.ToString();
                         }
                     }
 
@@ -344,7 +346,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
 
                     // Wait for the process to notify us that it is fully loaded, or
                     //  to exit prematurely.
-                    var notifyProcess = new ManualResetEvent(false)
+                    notifyProcess = new ManualResetEvent(false)
                     {
                         SafeWaitHandle =
                             new Microsoft.Win32.SafeHandles.SafeWaitHandle(_process.Handle, false)
@@ -372,6 +374,10 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                         }
 
                         _state = LoadState.NotLoaded;
+                        _process.Dispose();
+                        _process = null;
+                        _signalStopEvent.Dispose();
+                        _signalStopEvent = null;
 
                         return loadResult;
                     }
@@ -391,7 +397,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                     {
                         // It's possible that the process will have already exited,
                         // so if it has, handle that case now.
-                        Process_Exited(this, null);
+                        Process_Exited(localProcess, null);
                     }
 
                     return LoadResult.Success;
@@ -399,7 +405,20 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                 catch (Exception ex)
                 {
                     Ts.TraceException(ex);
+                    if (_state != LoadState.Loaded)
+                    {
+                        _process?.Dispose();
+                        _process = null;
+                        _signalStopEvent?.Dispose();
+                        _signalStopEvent = null;
+                        _state = LoadState.NotLoaded;
+                    }
                     return LoadResult.Exception;
+                }
+                finally
+                {
+                    notifyEvent?.Dispose();
+                    notifyProcess?.Dispose();
                 }
             }
         }
@@ -411,14 +430,23 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
         /// <param name="e">The event arguments.</param>
         private void Process_Exited(object sender, EventArgs e)
         {
-            Ts.TraceInformation("Host process exited");
+            lock (_stateLock)
+            {
+                // Raised by the process and, when it had already exited, by Load too: only once.
+                if (sender != _process)
+                {
+                    return;
+                }
 
-            _process = null;
+                Ts.TraceInformation("Host process exited");
 
-            _signalStopEvent?.Dispose();
-            _signalStopEvent = null;
-            _state = LoadState.NotLoaded;
-            _serviceNotify?.OnServiceStopped();
+                _process = null;
+
+                _signalStopEvent?.Dispose();
+                _signalStopEvent = null;
+                _state = LoadState.NotLoaded;
+                _serviceNotify?.OnServiceStopped();
+            }
         }
 
         /// <summary>

@@ -66,49 +66,53 @@ namespace Elretra.PcmoverUnified.Service
         {
             get
             {
-                // Read once into a local so the check and the return act on the same instance even
-                // if another thread swaps the field.
-                var client = _downloadClient;
-
-                // A closed or faulted channel cannot be reused; clearing through the setter also
-                // closes or aborts it.
-                if (client != null && client.State != CommunicationState.Opened)
+                // Held from the check to the store, so two calls cannot each build a client
+                // and close or drop the other's.
+                lock (_connectionChangeLock)
                 {
-                    DownloadClient = null; //to close it properly and all that
-                    client = null;
-                }
+                    // Read once into a local so the check and the return act on the same instance.
+                    var client = _downloadClient;
 
-                if(client == null)
-                {
-                    EndpointAddress endpointAddress = null;
-                    try
+                    // A closed or faulted channel cannot be reused; clearing through the setter also
+                    // closes or aborts it.
+                    if (client != null && client.State != CommunicationState.Opened)
                     {
-                        lock(_connectionChangeLock)
-                        {
-                            // Throws NullReferenceException when no download endpoint is known;
-                            // the catch turns that into the same fault as a failed connect.
-                            endpointAddress = _downloadEndpoint.Address;
-                            Ts.TraceVerbose($"Creating Download Control connection at {endpointAddress}");
-                            var endpoint = new Elretra.PcmoverService.Infrastructure.DownloadControlEndpoint(new Tools.Helpers.Wcf.ServiceBindingFactories_Framework()) { Uri = endpointAddress.Uri };
-                            client = new DownloadControlClient(new InstanceContext(this.DownloadControlCallback), endpoint.Binding, endpoint.EndpointAddress);
-                            client.ClientCredentials.Windows.AllowedImpersonationLevel = TokenImpersonationLevel.Delegation;
-                            client.Open();
+                        DownloadClient = null; //to close it properly and all that
+                        client = null;
+                    }
 
-                            _downloadClient = client;
+                    if(client == null)
+                    {
+                        EndpointAddress endpointAddress = null;
+                        try
+                        {
+                            lock(_connectionChangeLock)
+                            {
+                                // Throws NullReferenceException when no download endpoint is known;
+                                // the catch turns that into the same fault as a failed connect.
+                                endpointAddress = _downloadEndpoint.Address;
+                                Ts.TraceVerbose($"Creating Download Control connection at {endpointAddress}");
+                                var endpoint = new Elretra.PcmoverService.Infrastructure.DownloadControlEndpoint(new Tools.Helpers.Wcf.ServiceBindingFactories_Framework()) { Uri = endpointAddress.Uri };
+                                client = new DownloadControlClient(new InstanceContext(this.DownloadControlCallback), endpoint.Binding, endpoint.EndpointAddress);
+                                client.ClientCredentials.Windows.AllowedImpersonationLevel = TokenImpersonationLevel.Delegation;
+                                client.Open();
+
+                                _downloadClient = client;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Ts.TraceException(ex);
+                            _downloadClient = null;
+                            string message = $"{ex.GetType().ToString()} trying to connect to Download Control at {endpointAddress}: {ex.Message}";
+                            // Callers of this service receive a typed fault rather than the raw
+                            // exception, with the endpoint in the message.
+                            throw new FaultException<InvalidOperationException>(new InvalidOperationException(message), message);
                         }
                     }
-                    catch (Exception ex)
-                    {
-                        Ts.TraceException(ex);
-                        _downloadClient = null;
-                        string message = $"{ex.GetType().ToString()} trying to connect to Download Control at {endpointAddress}: {ex.Message}";
-                        // Callers of this service receive a typed fault rather than the raw
-                        // exception, with the endpoint in the message.
-                        throw new FaultException<InvalidOperationException>(new InvalidOperationException(message), message);
-                    }
-                }
 
-                return client;
+                    return client;
+                }
             }
             set
             {
@@ -361,45 +365,49 @@ namespace Elretra.PcmoverUnified.Service
         {
             get
             {
-                var client = PcmoverControlProxy;
-
-                // Same rebuild rule as the download client: anything not Opened is closed and
-                // replaced.
-                if (client != null && client.State != CommunicationState.Opened)
+                // Held from the check to the store, as for the download client.
+                lock (_connectionChangeLock)
                 {
-                    PcmoverClient = null; //to close it properly and all that
-                    client = null;
-                }
+                    var client = PcmoverControlProxy;
 
-                if (client == null)
-                {
-                    EndpointAddress endpointAddress = null;
-                    try
+                    // Same rebuild rule as the download client: anything not Opened is closed and
+                    // replaced.
+                    if (client != null && client.State != CommunicationState.Opened)
                     {
-                        lock (_connectionChangeLock)
-                        {
-                            // With no known endpoint this throws inside the try and surfaces as
-                            // the connect fault.
-                            endpointAddress = _pcmoverEndpoint.Address;
-                            Ts.TraceVerbose($"Creating PCmover Control connection at {endpointAddress}");
-                            var endpoint = new Elretra.PcmoverService.Infrastructure.PcmoverControlEndpoint(new Tools.Helpers.Wcf.ServiceBindingFactories_Framework()) { Uri = endpointAddress.Uri };
-                            client = new PcmoverControlClient(new InstanceContext(this.PcmoverControlCallback), endpoint.Binding, endpoint.EndpointAddress);
-                            client.ClientCredentials.Windows.AllowedImpersonationLevel = TokenImpersonationLevel.Delegation;
-                            client.Open();
+                        PcmoverClient = null; //to close it properly and all that
+                        client = null;
+                    }
 
-                            PcmoverControlProxy = client;
+                    if (client == null)
+                    {
+                        EndpointAddress endpointAddress = null;
+                        try
+                        {
+                            lock (_connectionChangeLock)
+                            {
+                                // With no known endpoint this throws inside the try and surfaces as
+                                // the connect fault.
+                                endpointAddress = _pcmoverEndpoint.Address;
+                                Ts.TraceVerbose($"Creating PCmover Control connection at {endpointAddress}");
+                                var endpoint = new Elretra.PcmoverService.Infrastructure.PcmoverControlEndpoint(new Tools.Helpers.Wcf.ServiceBindingFactories_Framework()) { Uri = endpointAddress.Uri };
+                                client = new PcmoverControlClient(new InstanceContext(this.PcmoverControlCallback), endpoint.Binding, endpoint.EndpointAddress);
+                                client.ClientCredentials.Windows.AllowedImpersonationLevel = TokenImpersonationLevel.Delegation;
+                                client.Open();
+
+                                PcmoverControlProxy = client;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Ts.TraceException(ex);
+                            PcmoverControlProxy = null;
+                            string message = $"{ex.GetType().ToString()} trying to connect to PCmover at {endpointAddress}: {ex.Message}";
+                            throw new FaultException<InvalidOperationException>(new InvalidOperationException(message), message);
                         }
                     }
-                    catch (Exception ex)
-                    {
-                        Ts.TraceException(ex);
-                        PcmoverControlProxy = null;
-                        string message = $"{ex.GetType().ToString()} trying to connect to PCmover at {endpointAddress}: {ex.Message}";
-                        throw new FaultException<InvalidOperationException>(new InvalidOperationException(message), message);
-                    }
-                }
 
-                return client;
+                    return client;
+                }
             }
             private set
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using ClientEngineModule.Infrastructure;
 using ClientEngineModule.Scr;
 using Elretra.Pcmover.Contracts;
@@ -58,6 +59,9 @@ namespace Elretra.Tests
                 TaskStats analyzed = null;
                 eventAggregator.GetEvent<EngineEvents.AnalyzeComputerEvent>().Subscribe(stats => analyzed = stats);
                 var poll = new PcmoverControlCallbackPoll(eventAggregator, channel);
+                // A tick that reads text, not a number, fails; the ticks after it still come.
+                channel.InvokeScript("BuildChangeListsComplete = \"pending\";");
+                Thread.Sleep(4000);
                 var fillTask = MakeFillTask();
                 Assert.True(client.BecomeController(CallbackState.All));
                 client.StartActivity(client.CreateBuildChangeListsActivity(fillTask).Handle);

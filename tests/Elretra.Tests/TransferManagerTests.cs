@@ -69,6 +69,13 @@ namespace Elretra.Tests
                     Assert.Equal(LoadState.NotLoaded, mon.MonitorState.LoadState);
                     Assert.Equal(Environment.MachineName, mon.MachineName);
 
+                    // A unified service announced for it that does not answer is the failure shown.
+                    var wcf = container.Resolve<IPcmoverWcf>();
+                    var unified = new EndpointAddress("net.tcp://localhost:29725/pcmoverunified/none/none/v2.0056/unified");
+                    wcf.AddEndpointData(new PcmoverEndpointAddress(PcmoverEndpointType.Unified, unified, false));
+                    Wait.Until(() => mon.MonitorState.State == State.UnifiedFailed, "unified failure", 30);
+                    wcf.RemoveEndpoint(unified);
+
                     // The engine's and the download service's endpoints, as once the loader is ready.
                     computers.AddPcmoverEndpoints("localhost");
                     Wait.Until(() => mon.MonitorState.State == State.UsePcmoverState && mon.MonitorState.PcmoverState == PcmoverState.Idle, "engine state", 30);

@@ -104,7 +104,11 @@ namespace TransferManager.PcmMonitors.Computers
             {
                 return;
             }
-            monitor.Model.Endpoints.Remove(pcmAddress);
+            // Under the lock that OnEndpointFound sets endpoints in.
+            lock (_monitors)
+            {
+                monitor.Model.Endpoints.Remove(pcmAddress);
+            }
             if (monitor.HasEndpoints)
             {
                 _eventAggregator.GetEvent<PcmMonitorEvents.PcmMonitorEndpointChanged>().Publish(monitor);
@@ -124,14 +128,18 @@ namespace TransferManager.PcmMonitors.Computers
 
         /// <summary>
         /// Subscribers receive the removed event before the monitor is disposed, so they can still
-        /// read it.
+        /// read it. The conditions are checked again under the lock, where an endpoint found since
+        /// keeps the monitor, and a monitor already removed is not removed again.
         /// </summary>
         private void RemoveMonitor(PcmMonitor mon)
         {
             _ts.TraceCaller("Removing PcmMonitor object for " + mon.HostName);
             lock (_monitors)
             {
-                _monitors.Remove(mon);
+                if (mon.HasEndpoints || mon.IsInDrivenTransfer || !_monitors.Remove(mon))
+                {
+                    return;
+                }
             }
             _eventAggregator.GetEvent<PcmMonitorEvents.PcmMonitorRemoved>().Publish(mon);
             mon.Dispose();

@@ -99,9 +99,15 @@ namespace TransferManager.PcmMonitors.Computers
 
         private MonitorState DetermineState()
         {
-            // The PCmover connection is consulted first; a PCmover success wins over any Loader or
-            // unified result, and a NotTried PCmover connection falls through to the Loader
-            // checks.
+            if (_unifiedConnectionState == ConnectionState.Failed && Monitor.HasUnifiedEndpoint)
+            {
+                // If this computer has a unified endpoint and the unified connection failed, this
+                // is a unified monitor failure - no matter what the state was for PCmover or PCmoverLoad
+                return MonitorState.UnifiedFailed;
+            }
+
+            // The PCmover connection is consulted next; a PCmover success wins over any Loader
+            // result, and a NotTried PCmover connection falls through to the Loader checks.
             if (Monitor.IsPcmoverMonitorAvailable)
             {
                 switch (_pcmoverConnectionState)
@@ -135,15 +141,6 @@ namespace TransferManager.PcmMonitors.Computers
                     case ConnectionState.Failed:
                         return Monitor.IsAdded ? MonitorState.AddFailed : MonitorState.LoadFailed;
                 }
-            }
-
-            // The unified failure is only reached when neither PCmover nor the Loader produced a
-            // result above, so it ranks last despite its wording.
-            if (_unifiedConnectionState == ConnectionState.Failed && Monitor.HasUnifiedEndpoint)
-            {
-                // If this computer has a unified endpoint and the unified connection failed, this
-                // is a unified monitor failure - no matter what the state was for PCmover or PCmoverLoad
-                return MonitorState.UnifiedFailed;
             }
 
             // Unknown is also returned when every connection is still NotTried.

@@ -48,6 +48,10 @@ namespace TransferManager.PcmMonitors.Computers
                     _pcmMonitor.PropertyChanged            += PcmServiceMonitor_PropertyChanged;
                 }
                 OnNewMonitor();
+                ActivityVisibility = (_pcmMonitor?.Activities.Count > 0 ? Visibility.Visible : Visibility.Collapsed);
+                // Both commands need a monitor; null while the constructor has not made them.
+                OnMonitorClicked?.RaiseCanExecuteChanged();
+                RebootCommand?.RaiseCanExecuteChanged();
                 // The reboot flag must be computed before the state text, because
                 // DetermineStateString reads RebootRequired. A changed flag also recalculates the
                 // state from its own setter, so the state can be computed twice here; the second
@@ -92,7 +96,7 @@ namespace TransferManager.PcmMonitors.Computers
             // OnNewMonitor, so a derived override runs before the derived constructor body.
             Monitor         = monitor;
             OnMonitorClicked    = new DelegateCommand(OnMonitorClickedCommand, CanOnMonitorClickedCommand);
-            RebootCommand       = new DelegateCommand(RebootExecute);
+            RebootCommand       = new DelegateCommand(RebootExecute, () => Monitor != null);
         }
         #region Update UI
         private void Machines_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

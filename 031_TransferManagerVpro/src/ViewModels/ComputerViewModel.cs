@@ -211,11 +211,12 @@ namespace TransferManager.Vpro.ViewModels
             this.CurrentInstallState = Resources.InstallStateInstalling;
             try
             {
-                // The continuation's own task is not awaited, so the outer catch only sees
-                // failures from the install call itself. A failed install still runs the state
-                // check.
+                // The continuation's own task is not awaited, and it runs whatever the install
+                // call's outcome: a failed install is logged here and still runs the state check.
                 await EMAdata.emapi.InstallPCmoverAsync(this.EndPointData).ContinueWith(async x =>
                 {
+                    if (x.IsFaulted)
+                        Ts.TraceException(x.Exception, "InstallCommandExecute");
 
                     InstallState state;
                     try
@@ -264,20 +265,28 @@ namespace TransferManager.Vpro.ViewModels
             // when the agent is known to be uninstalled.
             this.IsCheckable = state == InstallState.UNKNOWN;
             this.IsInstallable = state == InstallState.UNINSTALLED;
-            // -1 means the endpoint has no script instance, and the script button stays disabled.
-            int scriptID = await EMAdata.emapi.DoGetScriptInstanceAsync(this.EndPointData);
-            if(scriptID != -1)
+            try
             {
-                ScriptInterpreter si = await EMAdata.emapi.doScriptCreateInterpreterAsync(this.EndPointData, scriptID);
-                this.IsScriptable = true;
-                ScriptData sd = new ScriptData();
-                sd.computerID = this.EndPointData.EndpointId;
-                sd.scriptID = scriptID;
-                sd.interpeterID = si.InterpreterID;
-                sd.eventID = si.EventID;
-                // Other modules get the script and interpreter IDs through this event, so the
-                // script screen can attach to this computer.
-                eventAggregator.GetEvent<SetScriptData>().Publish(sd);
+                // -1 means the endpoint has no script instance, and the script button stays disabled.
+                int scriptID = await EMAdata.emapi.DoGetScriptInstanceAsync(this.EndPointData);
+                if(scriptID != -1)
+                {
+                    ScriptInterpreter si = await EMAdata.emapi.doScriptCreateInterpreterAsync(this.EndPointData, scriptID);
+                    this.IsScriptable = true;
+                    ScriptData sd = new ScriptData();
+                    sd.computerID = this.EndPointData.EndpointId;
+                    sd.scriptID = scriptID;
+                    sd.interpeterID = si.InterpreterID;
+                    sd.eventID = si.EventID;
+                    // Other modules get the script and interpreter IDs through this event, so the
+                    // script screen can attach to this computer.
+                    eventAggregator.GetEvent<SetScriptData>().Publish(sd);
+                }
+            }
+            catch (Exception ex)
+            {
+                // A failed call leaves the script button disabled.
+                Ts.TraceException(ex, "InstallCheckExecute");
             }
         }
         public DelegateCommand ScriptCommand { get; set; }
@@ -324,8 +333,18 @@ namespace TransferManager.Vpro.ViewModels
             #region Power execution
 
             this.PowerState = Resources.PSChecking;
-            int success = await EMAdata.emapi.DoPowerAsync(this.EndPointData, (PowerOptionsEnum)powerData.powerIndex);
-            // 1 is success and 2 is failure. Any other result leaves "checking" showing.
+            int success;
+            try
+            {
+                success = await EMAdata.emapi.DoPowerAsync(this.EndPointData, (PowerOptionsEnum)powerData.powerIndex);
+            }
+            catch (Exception ex)
+            {
+                Ts.TraceException(ex, "PowerChange");
+                success = 2;
+            }
+            // 1 is success and 2 is failure, as is a failed call. Any other result leaves
+            // "checking" showing.
             if (success == 1)
             {
                 // Power-on and reboot leave the machine running, so its install state is read

@@ -47,7 +47,13 @@ namespace TransferManager.Vpro.ViewModels
         public ObservableCollection<ComputerViewModel> FilteredComputers
         {
             get { return _filteredComputers; }
-            private set { SetProperty(ref _filteredComputers, value); }
+            private set
+            {
+                // The polling task filters and sorts too, so each new collection is synchronized as
+                // the first one is, on the thread that made this view model, before it is bound.
+                timer.Dispatcher.Invoke(() => BindingOperations.EnableCollectionSynchronization(value, _filteredComputersLock));
+                SetProperty(ref _filteredComputers, value);
+            }
         }
         public int NumDisplayedComputers => FilteredComputers.Count;
         public ObservableCollection<String> GroupNames
@@ -555,9 +561,16 @@ namespace TransferManager.Vpro.ViewModels
             catch (Exception ex)
             {
                 Ts.TraceException(ex, "Authenticate");
-                // After an exception the login is tried once more outside any handler, so a second
-                // failure propagates to the caller.
-                ret = await EMAdata.emapi.AuthenticateAsync(EMAdata.username, EMAdata.password);
+                // After an exception the login is tried once more; a second failure is a failed
+                // login.
+                try
+                {
+                    ret = await EMAdata.emapi.AuthenticateAsync(EMAdata.username, EMAdata.password);
+                }
+                catch (Exception ex2)
+                {
+                    Ts.TraceException(ex2, "Authenticate");
+                }
             }
 
             if (ret == HttpStatusCode.OK)
