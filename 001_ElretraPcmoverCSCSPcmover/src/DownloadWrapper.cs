@@ -148,7 +148,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
 
         private bool ConnectToDownloadControl(EndpointAddress endpointAddress)
         {
-            // An existing proxy is checked with a cheap version call; if that fails it is dropped
+            // An existing proxy is checked with a cheap version call; if that fails it is aborted
             // and a new one is built.
             if (HasControlInterface)
             {
@@ -160,6 +160,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
                 catch (Exception e)
                 {
                     Ts.TraceException(e, "ConnectToDownloadControl");
+                    CodeHelper.trycatch(ControlProxy.Abort);
                     ControlProxy = null;
                 }
             }
@@ -178,8 +179,9 @@ namespace Elretra.Pcmover.CSCS.Pcmover
             }
             catch (Exception e)
             {
-                // Build errors are traced and cleared; the caller sees false.
+                // Build errors are traced and the proxy aborted and cleared; the caller sees false.
                 Ts.TraceException(e, "ConnectToDownloadControl");
+                CodeHelper.trycatch(() => ControlProxy?.Abort());
                 ControlProxy = null;
             }
             return HasControlInterface;

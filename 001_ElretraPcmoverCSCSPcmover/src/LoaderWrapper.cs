@@ -72,6 +72,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
 
         private bool ConnectToLoaderControl(EndpointAddress endpointAddress)
         {
+            PcmoverLoaderClient<TChannel> newClient = null;
             try
             {
                 LlEndpoint endpoint 
@@ -86,7 +87,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
                     return false;
                 }
 
-                PcmoverLoaderClient<TChannel> newClient
+                newClient
                     = new PcmoverLoaderClient<TChannel>(endpoint.Binding, endpointAddress);
                 // Opened before being stored, so LoaderInterface is set only on a successful open.
                 newClient.Open();
@@ -94,6 +95,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
             }
             catch (EndpointNotFoundException e)
             {
+                newClient?.Abort();
                 this._moduleInstance.Ts.TraceException(e, "ConnectToLoaderControl");
                 return false;
             }

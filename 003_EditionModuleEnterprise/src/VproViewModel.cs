@@ -131,6 +131,7 @@ namespace EditionModule.Enterprise
                 SetProperty(ref _ScanningEMA, value);
                 // Find, power-change and PCmover buttons are all gated on this flag.
                 FindEMA.RaiseCanExecuteChanged();
+                ChangeState.RaiseCanExecuteChanged();
                 ChangePCmover.RaiseCanExecuteChanged();
             }
         }

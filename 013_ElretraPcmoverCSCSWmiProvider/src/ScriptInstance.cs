@@ -340,6 +340,7 @@ namespace Elretra.Pcmover.CSCS.WmiProvider
     public void Dispose()
     {
       CodeHelper.trycatch(Revoke);
+      _interpreterTimeoutTimer.Dispose();
       _cancellationTokenSource.Cancel();
     }
   }

@@ -896,19 +896,23 @@ namespace TransferManager.ViewModels
                     if (uGroup != null)
                     {
                         // GetMembers(true) expands nested groups, so a user inside a subgroup of
-                        // the admin group passes.
-                        foreach (Principal p in uGroup.GetMembers(true))
+                        // the admin group passes. The group and the search are released on every
+                        // path.
+                        using (uGroup)
+                        using (PrincipalSearchResult<Principal> members = uGroup.GetMembers(true))
                         {
-                            // The match is by sAMAccountName only, so the username must be given
-                            // without a domain prefix or UPN suffix to be found.
-                            if (String.Equals(p.SamAccountName, username, StringComparison.CurrentCultureIgnoreCase))
+                            foreach (Principal p in members)
                             {
-                                // Being listed is not enough; the password is still checked
-                                // against the domain before success.
-                                return context.ValidateCredentials(username, password);
+                                // The match is by sAMAccountName only, so the username must be given
+                                // without a domain prefix or UPN suffix to be found.
+                                if (String.Equals(p.SamAccountName, username, StringComparison.CurrentCultureIgnoreCase))
+                                {
+                                    // Being listed is not enough; the password is still checked
+                                    // against the domain before success.
+                                    return context.ValidateCredentials(username, password);
+                                }
                             }
                         }
-                        uGroup.Dispose();
                     }
                     return false;
                 }
@@ -946,15 +950,20 @@ namespace TransferManager.ViewModels
                 {
                     // When the domain has no group with the admin name, standard enforcement still
                     // demands a logon while light enforcement lets the user in.
-                    if (GroupPrincipal.FindByIdentity(new PrincipalContext(ContextType.Domain), _adminGroup) == null)
+                    using (PrincipalContext domain = new PrincipalContext(ContextType.Domain))
+                    using (GroupPrincipal adminGroup = GroupPrincipal.FindByIdentity(domain, _adminGroup))
                     {
-                        return enforceStandard;
+                        if (adminGroup == null)
+                        {
+                            return enforceStandard;
+                        }
                     }
 
                     // Only direct memberOf entries are read here, so membership gained through a
                     // nested group is not seen and the user is sent to the logon popup, where
                     // DomainAuthentication does check nested members.
-                    using (DirectoryEntry de = (DirectoryEntry)UserPrincipal.Current.GetUnderlyingObject())
+                    using (UserPrincipal user = UserPrincipal.Current)
+                    using (DirectoryEntry de = (DirectoryEntry)user.GetUnderlyingObject())
                     {
                         object[] memberOf = GetAdPropertyValueObjectArray(de, "memberOf");
                         if (memberOf != null)

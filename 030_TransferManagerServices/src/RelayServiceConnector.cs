@@ -50,8 +50,8 @@ namespace TransferManager.Services
                 return null;
             }
 
-            // Reuses the existing client only while it still answers. A failed call discards it
-            // and a new one is built below.
+            // Reuses the existing client only while it still answers. A failed call aborts it and
+            // a new one is built below.
             if (_client != null)
             {
                 try
@@ -69,6 +69,7 @@ namespace TransferManager.Services
                 }
                 catch (Exception)
                 {
+                    _client.Abort();
                     _client = null;
                 }
             }

@@ -400,6 +400,7 @@ namespace TransferManager.ControlTransfer.ViewModels
                     {
                     Ts.TraceException(exc);
                     SetInitializationFailure("Exception: " + exc.Message);
+                    Engine = null;
                     }
                 });
 
@@ -488,6 +489,7 @@ namespace TransferManager.ControlTransfer.ViewModels
                               {
                               Ts.TraceException(exc);
                               SetInitializationFailure("Exception: " + exc.Message);
+                              Engine = null;
                               _oldEngine?.Shutdown(true);
                               }
                           });
