@@ -133,7 +133,6 @@ namespace TransferManager.PcmMonitors.Computers
         /// </summary>
         private void RemoveMonitor(PcmMonitor mon)
         {
-            _ts.TraceCaller("Removing PcmMonitor object for " + mon.HostName);
             lock (_monitors)
             {
                 if (mon.HasEndpoints || mon.IsInDrivenTransfer || !_monitors.Remove(mon))
@@ -141,6 +140,7 @@ namespace TransferManager.PcmMonitors.Computers
                     return;
                 }
             }
+            _ts.TraceCaller("Removing PcmMonitor object for " + mon.HostName);
             _eventAggregator.GetEvent<PcmMonitorEvents.PcmMonitorRemoved>().Publish(mon);
             mon.Dispose();
         }
