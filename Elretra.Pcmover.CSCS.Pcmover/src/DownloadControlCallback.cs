@@ -105,7 +105,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
 
             if (Events.CollectEvents)
             {
-                Events.QueueEvent(string.Format("TimeToReboot"));
+                Events.QueueEvent("TimeToReboot");
             }
         }
     }

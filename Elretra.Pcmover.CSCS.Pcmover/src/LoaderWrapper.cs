@@ -66,7 +66,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
 
         private bool MakeConnection(EndpointAddress defaultAddress = null)
         {
-            var address = defaultAddress ?? new EndpointAddress($"{Uri.UriSchemeNetTcp}://{"localhost"}:{this.PcmoverLoaderPort}/{this.BaseName}/none/none/{"v2.0056"}/{"load"}");
+            var address = defaultAddress ?? new EndpointAddress($"{Uri.UriSchemeNetTcp}://localhost:{this.PcmoverLoaderPort}/{this.BaseName}/none/none/v2.0056/load");
             return this.ConnectToLoaderControl(address);
         }
 
@@ -77,7 +77,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
             {
                 LlEndpoint endpoint 
                     = IsService
-                        ? (LlEndpoint)new PcmoverLoaderServiceEndpoint(new ServiceBindingFactories_S20()) 
+                        ? new PcmoverLoaderServiceEndpoint(new ServiceBindingFactories_S20()) 
                            : new PcmoverLoaderUiEndpoint(new ServiceBindingFactories_S20());
                 endpoint.Uri = endpointAddress.Uri;
                 // A missing binding or invalid contract fails before any network attempt.

@@ -1,5 +1,4 @@
 using Elretra.Pcmover.ClientEngine;
-using Elretra.Pcmover.CSCS.Pcmover;
 using Elretra.Pcmover.Contracts;
 using SplitAndMerge;
 using System;

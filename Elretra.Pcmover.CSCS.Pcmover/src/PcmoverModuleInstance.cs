@@ -42,10 +42,10 @@ namespace Elretra.Pcmover.CSCS.Pcmover
         /// variable when no callback name is given instead of asking the interpreter to run
         /// nothing.
         /// </summary>
-        internal Variable RunCustomFunction(string callback, bool b, string s)
+        internal Variable RunCustomFunction(string callback, bool success, string message)
         {
             if (String.IsNullOrEmpty(callback)) return Variable.EmptyInstance;
-            return InterpreterInstance.Run(callback, new Variable(b), new Variable(s));
+            return InterpreterInstance.Run(callback, new Variable(success), new Variable(message));
         }
     }
 }
