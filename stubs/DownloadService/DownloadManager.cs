@@ -1,7 +1,7 @@
-// Stand-in for the download service's download manager, the object that its program hands to 002's
-// DownloadServiceHost: one controller at a time, monitor and control callbacks as each session
-// asks, and DownloadStatusChanged to the monitors whenever the status changes. There is nothing to
-// download here: the package list stays empty and processing it completes at once.
+// Stand-in for the download service's download manager, the object that its program hands to the
+// v2.0056 DownloadServiceHost: one controller at a time, monitor and control callbacks as each
+// session asks, and DownloadStatusChanged to the monitors whenever the status changes. There is
+// nothing to download here: the package list stays empty and processing it completes at once.
 using System;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;

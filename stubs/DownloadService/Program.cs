@@ -1,5 +1,5 @@
-// Stand-in for the download service program: opens 002's DownloadServiceHost over the stand-in
-// download manager and serves until it is killed.
+// Stand-in for the download service program: opens the v2.0056 DownloadServiceHost over the
+// stand-in download manager and serves until it is killed.
 using System.Diagnostics;
 using System.Threading;
 using Elretra.Download.Service;
