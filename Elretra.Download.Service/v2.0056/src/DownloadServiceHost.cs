@@ -17,7 +17,7 @@ namespace Elretra.Download.Service
             // callers.
             ContractNamespace = "http://elretra.com/services/downloadcontracts/v2.0056";
             // One factory set is shared by all three endpoints so their bindings stay consistent.
-            var bindingFactories = new Elretra.Tools.Helpers.Wcf.ServiceBindingFactories_Framework();
+            var bindingFactories = new ServiceBindingFactories_Framework();
             Endpoints.Add(new DownloadQueryEndpoint(bindingFactories));
             Endpoints.Add(new DownloadMonitorEndpoint(bindingFactories));
             Endpoints.Add(new DownloadControlEndpoint(bindingFactories));
