@@ -168,7 +168,7 @@ namespace EditionModule.Enterprise
 
             ConnectableMachine connectableMachine = null;
 
-            if (SelectedEndpoint != null && arg.ToString() == "ok")
+            if (SelectedEndpoint != null && arg == "ok")
             {
                 if (SelectedEndpoint.Status != PCmoverStatus.Running)//check if pcmover is running on selected machine
                 {
@@ -230,7 +230,7 @@ namespace EditionModule.Enterprise
 
         private void OnCloseAMT(string arg)
         {
-            if (arg.ToString() == "scan")
+            if (arg == "scan")
             {
 
                 // Not awaited, so the popup stays open while results arrive; clicking again starts
@@ -350,7 +350,7 @@ namespace EditionModule.Enterprise
         }
 
 
-        private async Task ChangePowerStateAsync(ChangePowerState RequestedState)
+        private async Task ChangePowerStateAsync(ChangePowerState requestedState)
         {
            
         }
