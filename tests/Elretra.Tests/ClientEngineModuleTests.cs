@@ -40,8 +40,8 @@ namespace Elretra.Tests
         }
 
         /// <summary>
-        /// 004's engine classes carry a WPF type in their signatures and do not load under Mono, so
-        /// the polling runs here over the script channel as PcmoverEngineScr joins it.
+        /// The engines of ClientEngineModule.Infrastructure carry a WPF type in their signatures and do
+        /// not load under Mono, so the polling runs here over the script channel as PcmoverEngineScr joins it.
         /// </summary>
         [Fact]
         public void ScriptChannelPollingHearsTheEndOfTheChangeLists()
