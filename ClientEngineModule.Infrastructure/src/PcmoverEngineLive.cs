@@ -407,10 +407,10 @@ namespace ClientEngineModule.Infrastructure
             var versionMessage = string.Format(formatString, srcWindowsVersion.VersionString, destWindowsVersion.VersionString);
             return (MessageBoxResult)await new WPFMessageBox(Container, EventAggregator, versionMessage, Resources.ERROR, 4u, 0u, 0, null, true, null, null).DoModalAsync();
         }
-        protected async Task<int> DisplayMessageAsync(string v)
+        protected async Task<int> DisplayMessageAsync(string message)
         {
-            Ts.TraceCaller(v);
-            return await new WPFMessageBox(Container, EventAggregator, v, "PCmover", 0u, 0u, 0, null, true, null, null).DoModalAsync();
+            Ts.TraceCaller(message);
+            return await new WPFMessageBox(Container, EventAggregator, message, "PCmover", 0u, 0u, 0, null, true, null, null).DoModalAsync();
         }
         #endregion
         #region Engine methods
@@ -642,7 +642,7 @@ namespace ClientEngineModule.Infrastructure
         private ActivityClient CreateReceiverActivityClient()
         {
             var client = new ActivityClient(this);
-            client.OnProgressCallback += (afo, pi) => { EventAggregator.GetEvent<ReceiverProgressChanged>().Publish(pi); };
+            client.OnProgressCallback += (activityInfo, progressInfo) => { EventAggregator.GetEvent<ReceiverProgressChanged>().Publish(progressInfo); };
             client.OnActivityChangedCallback += OnReceiverActivityChanged;
             return client;
         }
@@ -1001,12 +1001,12 @@ namespace ClientEngineModule.Infrastructure
         }
         public abstract void DisconnectFromPcmoverService();
 
-        public string GetResourceString(string Id)
+        public string GetResourceString(string id)
         {
-            string ret = BrandResources.GetString(Id);
+            string ret = BrandResources.GetString(id);
             if (string.IsNullOrEmpty(ret))
             {
-                ret = Resources.ResourceManager.GetString(Id);
+                ret = Resources.ResourceManager.GetString(id);
             }
             return ret;
         }
