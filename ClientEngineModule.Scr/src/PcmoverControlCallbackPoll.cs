@@ -61,7 +61,7 @@ namespace ClientEngineModule.Scr
 		{
 			//See if authorization errors are pending
 			var result = _ScriptConnection?.Poll("authErrorPending;", r => r == "1", TimeSpan.FromSeconds(1));
-			if (result != null && result?.Result != ScriptResult.Idle)
+			if (result != null && result.Result != ScriptResult.Idle)
 			{
 				//Get the authorization error event handle
 				result = _ScriptConnection?.InvokeScript("authErrorReplyHandle;");
@@ -84,12 +84,12 @@ namespace ClientEngineModule.Scr
 
 		private void Done_BuildChangeLists()
 		{
-			if (Done_BuildChangeListsFired == true) return;
+			if (Done_BuildChangeListsFired) return;
 
 			var res = _ScriptConnection?.InvokeScript("BuildChangeListsComplete;");
 			// The engine answers with a number as text; any nonzero value counts as complete.
-			bool IsComplete = Convert.ToBoolean(Convert.ToInt16(res.Text));
-			if (IsComplete)
+			bool isComplete = Convert.ToBoolean(Convert.ToInt16(res.Text));
+			if (isComplete)
 			{
 				Done_BuildChangeListsFired = true;
 				TaskStats fakeStats = new TaskStats();
@@ -100,25 +100,25 @@ namespace ClientEngineModule.Scr
 
 		private void Done_Transfer()
 		{
-			if (Done_TransferFired == true) return;
+			if (Done_TransferFired) return;
 
 			var res = _ScriptConnection?.InvokeScript("TransferComplete;");
-			bool IsComplete = Convert.ToBoolean(Convert.ToInt16(res.Text));
-			if (IsComplete)
+			bool isComplete = Convert.ToBoolean(Convert.ToInt16(res.Text));
+			if (isComplete)
 			{
 				Done_TransferFired = true;
 				TransferCompleteInfo info = new TransferCompleteInfo();
-				info.ActivityInfo = new Elretra.Pcmover.Contracts.ActivityInfo();
-				info.ActivityInfo.State = Elretra.Pcmover.Contracts.ActivityState.Completed;
+				info.ActivityInfo = new ActivityInfo();
+				info.ActivityInfo.State = ActivityState.Completed;
 				_EventAggregator.GetEvent<EngineEvents.TransferComplete>().Publish(info);
 			}
 		}
 
-		private void ResumeAuthorizationCallbackThread(bool Retry)
+		private void ResumeAuthorizationCallbackThread(bool retry)
 		{
 			// Must be set before Set() so the waiting poll thread reads this reply; 1 means retry,
 			// 0 means do not.
-			_AuthorizationReply = Retry ? 1 : 0;
+			_AuthorizationReply = retry ? 1 : 0;
 			_CallbackResetEvent.Set();
 		}
 
