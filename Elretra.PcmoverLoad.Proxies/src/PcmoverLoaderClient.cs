@@ -16,13 +16,13 @@ namespace Elretra.PcmoverLoad.Proxies
         /// <summary>
         /// Binding and address must agree, since the channel is opened against this pair.
         /// </summary>
-        public PcmoverLoaderClient(Binding binding, System.ServiceModel.EndpointAddress remoteAddress):
+        public PcmoverLoaderClient(Binding binding, EndpointAddress remoteAddress):
             base(binding, remoteAddress)
         {
 
         }
 
-        public Contracts.LoaderInfo GetLoaderInfo(Contracts.LoaderInfoFlags flags)
+        public LoaderInfo GetLoaderInfo(LoaderInfoFlags flags)
         {
             return Channel.GetLoaderInfo(flags);
         }
@@ -31,12 +31,12 @@ namespace Elretra.PcmoverLoad.Proxies
         /// Environment values are sent whole; an untyped IDictionary needs serializable keys and
         /// values.
         /// </summary>
-        public Contracts.LoadResult Load(IDictionary environment)
+        public LoadResult Load(IDictionary environment)
         {
             return Channel.Load(environment);
         }
 
-        public Contracts.LoadResult Unload()
+        public LoadResult Unload()
         {
             return Channel.Unload();
         }
