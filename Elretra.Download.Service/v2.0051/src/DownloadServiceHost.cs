@@ -18,11 +18,11 @@ namespace Elretra.Download.Service
             
             // One factory instance is shared so all three endpoints get the same connection
             // bindings.
-            ServiceBindingFactories_Framework fact = new ServiceBindingFactories_Framework();
+            ServiceBindingFactories_Framework bindingFactories = new ServiceBindingFactories_Framework();
             
-            Endpoints.Add(new DownloadQueryEndpoint(fact));
-            Endpoints.Add(new DownloadMonitorEndpoint(fact));
-            Endpoints.Add(new DownloadControlEndpoint(fact));
+            Endpoints.Add(new DownloadQueryEndpoint(bindingFactories));
+            Endpoints.Add(new DownloadMonitorEndpoint(bindingFactories));
+            Endpoints.Add(new DownloadControlEndpoint(bindingFactories));
         }
     }
 }
