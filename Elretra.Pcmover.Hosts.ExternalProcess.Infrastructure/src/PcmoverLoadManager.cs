@@ -298,8 +298,8 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                         notifyEventName);
 
                     // Prepare arguments for child process.
-                    var cp = Diagnostics.Process.GetCurrentProcess().Id.ToString();
-                    var tok = identity == null ? "0" : identity.Token.ToString();
+                    var processId = Diagnostics.Process.GetCurrentProcess().Id.ToString();
+                    var token = identity == null ? "0" : identity.Token.ToString();
 
                     // Path will ending with the directory separator character
                     if (path.EndsWith("\\"))
@@ -310,7 +310,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                     var args = "\"" + path + "\" " +
                                stopSignalName + " " +
                                notifyEventName + " " +
-                               cp + " " + tok + " " + scheme;
+                               processId + " " + token + " " + scheme;
 
                     // Start the new process.
                     Ts.TraceCaller("Launching " + ExeName + " " + args);
