@@ -1,7 +1,7 @@
 // Stand-in for the Intel EMA server and its client library (IntelEMA): only the members that the
 // project calls. Its one endpoint is this machine, whose EMA agent runs scripts in this machine's
-// script host (013's ScriptInstance, called directly, as there is no WMI here). It manages no power
-// and installs nothing: PCmover counts as installed where the script host runs.
+// script host (the WMI provider's ScriptInstance, called directly, as there is no WMI here). It
+// manages no power and installs nothing: PCmover counts as installed where the script host runs.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,7 +1,8 @@
 // Stand-in for the WMI provider extensions (System.Management.Instrumentation) on a machine without
-// WMI, such as Mono here: only the members that 013 uses. 013 is built against the .NET Framework's
-// assembly; this one serves at run time only where that one is missing. With no WMI to publish to,
-// publishing and firing events fail as they do where the provider is not installed.
+// WMI, such as Mono here: only the members that Elretra.Pcmover.CSCS.WmiProvider uses. That is
+// built against the .NET Framework's assembly; this one serves at run time only where that one is
+// missing. With no WMI to publish to, publishing and firing events fail as they do where the
+// provider is not installed.
 using System;
 using System.Configuration.Install;
 using System.Reflection;
