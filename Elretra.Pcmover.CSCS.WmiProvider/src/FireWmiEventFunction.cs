@@ -1,5 +1,4 @@
 using SplitAndMerge;
-using static SplitAndMerge.ParserFunction;
 using System.Collections.Generic;
 
 namespace Elretra.Pcmover.CSCS.WmiProvider
