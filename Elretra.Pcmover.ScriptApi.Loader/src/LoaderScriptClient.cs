@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using Elretra.Tools.Helpers;
-using Elretra.Pcmover.ScriptApi;
 using Elretra.PcmoverLoad.Contracts;
 
 namespace Elretra.Pcmover.ScriptApi.Loader
@@ -31,8 +30,7 @@ namespace Elretra.Pcmover.ScriptApi.Loader
             string scriptText = String.Format(LoaderScripts.ILoaderGetLoaderInfo, (int)flags);
             string ret = Channel.InvokeScript(scriptText);
             // The raw script reply is handed to LoaderInfo for parsing.
-            LoaderInfo retInfo = new LoaderInfo(ret);
-            return retInfo;
+            return new LoaderInfo(ret);
         }
 
         public LoadResult Load(IDictionary environment)

@@ -1,4 +1,3 @@
-using Elretra.Pcmover.ScriptApi;
 using Elretra.Tools.Helpers;
 using System;
 
