@@ -16,6 +16,6 @@ namespace Elretra.Pcmover.CSCS.Pcmover
         /// Must match the port the loader service listens on.
         /// </summary>
         protected override int PcmoverLoaderPort => 29724;
-        protected override string BaseName => "pcmoverloaderservice";
+        protected override string BaseName => ContractConstants.BaseNameService;
     }
 }

@@ -16,6 +16,6 @@ namespace Elretra.Pcmover.CSCS.Pcmover
         /// The UI loader uses its own port and base name, but the same channel contract.
         /// </summary>
         protected override int PcmoverLoaderPort => 29722;
-        protected override string BaseName => "pcmoverloaderui";
+        protected override string BaseName => ContractConstants.BaseNameUi;
     }
 }

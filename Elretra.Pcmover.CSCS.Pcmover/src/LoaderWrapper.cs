@@ -66,7 +66,7 @@ namespace Elretra.Pcmover.CSCS.Pcmover
 
         private bool MakeConnection(EndpointAddress defaultAddress = null)
         {
-            var address = defaultAddress ?? new EndpointAddress($"{Uri.UriSchemeNetTcp}://localhost:{this.PcmoverLoaderPort}/{this.BaseName}/none/none/v2.0056/load");
+            var address = defaultAddress ?? new EndpointAddress($"{Uri.UriSchemeNetTcp}://localhost:{this.PcmoverLoaderPort}/{this.BaseName}/none/none/{ContractConstants.ContractVersion}/{ContractConstants.LoadContractName}");
             return this.ConnectToLoaderControl(address);
         }
 

@@ -9,9 +9,9 @@ namespace Elretra.PcmoverLoader.Infrastructure
     {
         public PcmoverLoaderServiceEndpoint(IEnumerable<BindingFactory> factories) : base(factories)
         {
-            BaseName = "pcmoverloaderservice";
+            BaseName = ContractConstants.BaseNameService;
 
-            Contract = new ContractInfo(typeof(IPcmoverLoaderService), "load", "v2.0056");
+            Contract = new ContractInfo(typeof(IPcmoverLoaderService), ContractConstants.LoadContractName, ContractConstants.ContractVersion);
 
             // Fixed net.tcp port, kept distinct from the UI endpoint's 29722 so both endpoints can
             // listen on one host.

@@ -9,11 +9,11 @@ namespace Elretra.PcmoverLoader.Infrastructure
     {
         public PcmoverLoaderUiEndpoint(IEnumerable<BindingFactory> factories) : base(factories)
         {
-            BaseName = "pcmoverloaderui";
+            BaseName = ContractConstants.BaseNameUi;
 
             // Uses the same contract name "load" and version as the service endpoint; only the
             // contract type differs.
-            Contract = new ContractInfo(typeof(IPcmoverLoaderUi), "load", "v2.0056");
+            Contract = new ContractInfo(typeof(IPcmoverLoaderUi), ContractConstants.LoadContractName, ContractConstants.ContractVersion);
 
             // Must stay distinct from the service endpoint's port 29724.
             SetPort(Uri.UriSchemeNetTcp, 29722);
