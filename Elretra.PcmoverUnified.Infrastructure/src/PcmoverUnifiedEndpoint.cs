@@ -6,13 +6,13 @@ using Elretra.Tools.Helpers.Wcf;
 namespace Elretra.PcmoverUnified.Infrastructure {
     public class PcmoverUnifiedEndpoint : LlEndpoint {
         public PcmoverUnifiedEndpoint(IEnumerable<BindingFactory> factories) : base(factories) {
-            BaseName = "pcmoverunified";
+            BaseName = ContractConstants.BaseName;
             // Only the net.tcp scheme gets a port here, so clients and the host must both agree on
             // 29725.
             SetPort(Uri.UriSchemeNetTcp, 29725);
-            // The contract name "unified" and version "v2.0056" identify the service; both sides
-            // must use matching values.
-            Contract = new ContractInfo(typeof(IPcmoverUnified), "unified", "v2.0056");
+            // The contract name and version identify the service; both sides must use matching
+            // values.
+            Contract = new ContractInfo(typeof(IPcmoverUnified), ContractConstants.ContractName, ContractConstants.ContractVersion);
         }
     }
 }
