@@ -25,7 +25,7 @@ namespace Elretra.Tools.Helpers.Wcf
 		private readonly string relayKey;
 		private readonly string appKey;
 		private TransportClientEndpointBehavior _sasCredential;
-		private Microsoft.ServiceBus.TokenProvider tokenProvider = null;
+		private TokenProvider tokenProvider = null;
 
 		public AzureWCFRelay(string appName = null)
 		{
@@ -41,25 +41,25 @@ namespace Elretra.Tools.Helpers.Wcf
 			{
 				ServiceNamespace = subkey.GetValue(relayNameValue)?.ToString();
 				var keyName = subkey.GetValue(keyNameValue)?.ToString();
-				string key2= null;
+				string sasKey = null;
 				try
 				{
 					// GetValueKind throws IOException when the value is absent, which the outer
 					// catch turns into a trace message.
-					var t = subkey.GetValueKind(keyValue);
-					if (t == RegistryValueKind.Binary)
+					var valueKind = subkey.GetValueKind(keyValue);
+					if (valueKind == RegistryValueKind.Binary)
 					{
 						var data = (byte[])subkey.GetValue(keyValue);
 						// Binary values were written with machine-scope DPAPI, so any account on
 						// this machine can decrypt them, but no other machine can.
 						data = ProtectedData.Unprotect(data, null, DataProtectionScope.LocalMachine);
-						key2 = System.Text.Encoding.UTF8.GetString(data);
+						sasKey = Encoding.UTF8.GetString(data);
 					}
-					else if (t == RegistryValueKind.String)
+					else if (valueKind == RegistryValueKind.String)
 					{
 						// A plain string key is still accepted, then rewritten in encrypted form
 						// below.
-						key2 = subkey.GetValue(keyValue).ToString();
+						sasKey = subkey.GetValue(keyValue).ToString();
 						try
 						{
 							// upgrade the key to a secure registry entry.
@@ -69,7 +69,7 @@ namespace Elretra.Tools.Helpers.Wcf
 							subkey = key.OpenSubKey(relayKey, true);
 							if (subkey != null)
 							{
-								var data = Encoding.UTF8.GetBytes(key2);
+								var data = Encoding.UTF8.GetBytes(sasKey);
 								data = ProtectedData.Protect(data, null, DataProtectionScope.LocalMachine);
 								subkey.SetValue(keyValue, data, RegistryValueKind.Binary);
 							}
@@ -81,15 +81,15 @@ namespace Elretra.Tools.Helpers.Wcf
 				}
 				catch (System.IO.IOException ex)
 				{
-					System.Diagnostics.Trace.WriteLine("AzureWCFRelay: value doesn't exist " + ex.Message);
+					Trace.WriteLine("AzureWCFRelay: value doesn't exist " + ex.Message);
 				}	
 				subkey?.Close();
 
 				// A token provider is created only when namespace, key name and key are all
 				// non-empty, so partial settings leave the relay disabled.
-				if (!string.IsNullOrEmpty(ServiceNamespace) && !string.IsNullOrEmpty(keyName) && !string.IsNullOrEmpty(key2))
+				if (!string.IsNullOrEmpty(ServiceNamespace) && !string.IsNullOrEmpty(keyName) && !string.IsNullOrEmpty(sasKey))
 				{
-					tokenProvider = TokenProvider.CreateSharedAccessSignatureTokenProvider(keyName, key2);
+					tokenProvider = TokenProvider.CreateSharedAccessSignatureTokenProvider(keyName, sasKey);
 				}
 			}
 		}
@@ -161,7 +161,7 @@ namespace Elretra.Tools.Helpers.Wcf
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Trace.WriteLine("Exception in Setup: " + ex.Message);
+				Trace.WriteLine("Exception in Setup: " + ex.Message);
 			}
 			tokenProvider = null;
 			return false;
@@ -187,7 +187,7 @@ namespace Elretra.Tools.Helpers.Wcf
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Trace.WriteLine("Exception in Uninstall: " + ex.Message);
+				Trace.WriteLine("Exception in Uninstall: " + ex.Message);
 			}
 			return false;
 		}
@@ -214,7 +214,7 @@ namespace Elretra.Tools.Helpers.Wcf
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Trace.WriteLine("Exception in ListRelays: " + ex.Message);
+				Trace.WriteLine("Exception in ListRelays: " + ex.Message);
 				throw;
 			}
 			return relays;
@@ -233,7 +233,7 @@ namespace Elretra.Tools.Helpers.Wcf
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Trace.WriteLine("Exception in CreateDuplexChannelFactory: " + ex.Message);
+				Trace.WriteLine("Exception in CreateDuplexChannelFactory: " + ex.Message);
 			}
 			return null;
 		}

@@ -45,8 +45,7 @@ namespace Elretra.Tools.Helpers.Wcf.AzureRelay
 		public override LlUriProperties GetUriProperties()
 		{
 			// Each call gets a fresh properties object bound to the same relay settings.
-			RelayUriProperties llNetTcpRelayBindingUriProperties = new RelayUriProperties(AzureWcfRelay);
-			return llNetTcpRelayBindingUriProperties;
+			return new RelayUriProperties(AzureWcfRelay);
 		}
 	}
 }

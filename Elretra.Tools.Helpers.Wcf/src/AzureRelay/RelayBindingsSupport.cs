@@ -35,7 +35,7 @@ namespace Elretra.Tools.Helpers.Wcf.AzureRelay
                 }
             }
         }
-        internal void ConfigureEndpoint(System.ServiceModel.Description.ServiceEndpoint endpoint)
+        internal void ConfigureEndpoint(ServiceEndpoint endpoint)
         {
             if (endpoint.Address.Uri.Scheme == LlEndpoint.UriSchemeServiceBus)
             {

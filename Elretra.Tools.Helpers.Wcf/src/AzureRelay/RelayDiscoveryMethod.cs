@@ -18,7 +18,7 @@ namespace Elretra.Tools.Helpers.Wcf.AzureRelay
 
 		public bool UseAsync { get; }
 
-		private HashSet<string> RelayUris = null;
+		private HashSet<string> _relayUris = null;
 
 		public RelayDiscoveryMethod(IDiscoveryOutput discoveryOutput)
 		{
@@ -40,24 +40,24 @@ namespace Elretra.Tools.Helpers.Wcf.AzureRelay
 				// Silently does nothing when no credentials are configured.
 				if (relayInfo)
 				{
-					if (RelayUris == null)
+					if (_relayUris == null)
 					{
-						RelayUris = new HashSet<string>();
+						_relayUris = new HashSet<string>();
 					}
 					var newRelayUris = new HashSet<string>();
 					foreach (string s in relayInfo.ListRelays())
 					{
 						newRelayUris.Add(s);
-						// Whatever is still in RelayUris after this loop has disappeared since the
+						// Whatever is still in _relayUris after this loop has disappeared since the
 						// last call.
-						RelayUris.Remove(s);
+						_relayUris.Remove(s);
 						// Added fires for every listed relay on every call, not only for new ones.
 						_discoveryOutput.FireEndpointChange(
 						     new EndpointAddress(s),
 						     DiscoveryEndpointChange.Added);
 					}
 
-					foreach (string s in RelayUris)
+					foreach (string s in _relayUris)
 					{
 						_discoveryOutput.FireEndpointChange(
 						     new EndpointAddress(s),
@@ -65,7 +65,7 @@ namespace Elretra.Tools.Helpers.Wcf.AzureRelay
 					}
 
 					// If listing throws, the old set is kept, so nothing is reported removed.
-					RelayUris = newRelayUris;
+					_relayUris = newRelayUris;
 				}
 			}
 			catch (Exception ex)

@@ -16,8 +16,7 @@ namespace Elretra.Tools.Helpers.Wcf.AzureRelay
 				// For example, host "h", base "svc", version "1", contract "C" give the path
 				// "h/svc/1/C".
 				var path = $"{Host}/{BaseName}/{Version}/{ContractName}";
-				var uri = ServiceBusEnvironment.CreateServiceUri(LlEndpoint.UriSchemeServiceBus, _azureWcfRelay.ServiceNamespace, path);
-				return uri;
+				return ServiceBusEnvironment.CreateServiceUri(LlEndpoint.UriSchemeServiceBus, _azureWcfRelay.ServiceNamespace, path);
 			}
 			set
 			{
