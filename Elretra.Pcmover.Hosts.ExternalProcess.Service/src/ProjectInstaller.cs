@@ -30,8 +30,8 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Service
 				StartType = ServiceStartMode.Automatic,
 				ServicesDependedOn = dependencies
 			};
-			Installers.Add((Installer) process);
-			Installers.Add((Installer) service);
+			Installers.Add(process);
+			Installers.Add(service);
 		}
 
 		/// <summary>
