@@ -19,33 +19,33 @@ namespace Elretra.PcmoverUnified.Service
     public class DownloadControlCallback : DownloadMonitorCallback, IDownloadControlCallback
     {
         readonly ControlCallbackStateData<IPcmoverUnifiedCallback> _dccsd;
-        public DownloadControlCallback(UnifiedState um) : base(um)
+        public DownloadControlCallback(UnifiedState unifiedState) : base(unifiedState)
         {
-            _dccsd = um.DownloadCcs;
+            _dccsd = unifiedState.DownloadCcs;
         }
 
         /// <summary>
         /// Each download control notification is forwarded unchanged to the client registered as
         /// download controller.
         /// </summary>
-        void IDownloadControlCallback.DisplayDownloadError(IEnumerable<string> FailedPackages)
+        void IDownloadControlCallback.DisplayDownloadError(IEnumerable<string> failedPackages)
         {
-            _dccsd.CallControlCallback(cb => ((IDownloadControlCallback)cb).DisplayDownloadError(FailedPackages));
+            _dccsd.CallControlCallback(cb => cb.DisplayDownloadError(failedPackages));
         }
 
         void IDownloadControlCallback.DownloadCompleted(bool restart)
         {
-            _dccsd.CallControlCallback(cb => ((IDownloadControlCallback)cb).DownloadCompleted(restart));
+            _dccsd.CallControlCallback(cb => cb.DownloadCompleted(restart));
         }
 
         void IDownloadControlCallback.PackageUpdated(DownloadPackage package)
         {
-            _dccsd.CallControlCallback(cb => ((IDownloadControlCallback)cb).PackageUpdated(package));
+            _dccsd.CallControlCallback(cb => cb.PackageUpdated(package));
         }
 
         void IDownloadControlCallback.TimeToReboot()
         {
-            _dccsd.CallControlCallback(cb => ((IDownloadControlCallback)cb).TimeToReboot());
+            _dccsd.CallControlCallback(cb => cb.TimeToReboot());
         }
     }
 }

@@ -10,9 +10,9 @@ namespace Elretra.PcmoverUnified.Service
     public class DownloadMonitorCallback : IDownloadMonitorCallback
     {
         UnifiedMonitorCallbackManager _dmcm;
-        public DownloadMonitorCallback(UnifiedState um)
+        public DownloadMonitorCallback(UnifiedState unifiedState)
         {
-            _dmcm = um.DownloadMcm;
+            _dmcm = unifiedState.DownloadMcm;
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace Elretra.PcmoverUnified.Service
         /// </summary>
         void IDownloadMonitorCallback.DownloadStatusChanged(DownloadStatusInfo statusInfo)
         {
-            _dmcm.Call(cb => ((IDownloadMonitorCallback)cb).DownloadStatusChanged(statusInfo), false);
+            _dmcm.Call(cb => cb.DownloadStatusChanged(statusInfo), false);
         }
     }
 }

@@ -12,7 +12,6 @@ using Elretra.Download.Proxies;
 using Elretra.Pcmover.Proxies;
 using Elretra.Service.Infrastructure;
 using Elretra.PcmoverUnified.Contracts;
-using Elretra.PcmoverUnified.Service;
 using Elretra.PcmoverLoad.Proxies;
 
 namespace Elretra.PcmoverUnified.Service
@@ -215,7 +214,7 @@ namespace Elretra.PcmoverUnified.Service
 
                     // The UI loader takes priority: once a UI endpoint appears, an open service
                     // connection is closed so the next open picks the UI loader.
-                    if (client != null && _isClientUsingService == true && _loaderUiDoubleEndpoint.Endpoint != null)
+                    if (client != null && _isClientUsingService && _loaderUiDoubleEndpoint.Endpoint != null)
                     {
                         Ts.TraceInformation("Switch from Service loader to Ui loader");
                         CloseClient(client);
@@ -481,7 +480,7 @@ namespace Elretra.PcmoverUnified.Service
             {
                 _prevContracts = availableContracts;
                 Ts.TraceInformation(availableContracts.ToString());
-                UnifiedMcm.Call(cb => ((ITopUnifiedCallback)cb).AvailableContractsChanged(availableContracts), false);
+                UnifiedMcm.Call(cb => cb.AvailableContractsChanged(availableContracts), false);
             }
         }
 
