@@ -4,7 +4,6 @@ namespace ScriptApi.Unified {
     using Elretra.PcmoverUnified.Contracts;
     using Elretra.Tools.Helpers;
     using System.Diagnostics.CodeAnalysis;
-    using static Elretra.Pcmover.ScriptApi.ScriptClientBase;
 
     /// <summary>
     /// Communication class that agregates commonly used methods to communicate with Pcmover
