@@ -254,7 +254,7 @@ namespace TransferManager.ViewModels
         {
             // Only tabs whose content is a ContentControl are notified; other tab contents are
             // left untouched.
-            if ((tabItem?.Content as ContentControl) is ContentControl cc)
+            if (tabItem?.Content is ContentControl cc)
             {
                 Prism.Common.MvvmHelpers.ViewAndViewModelAction<ITabActiveAware>(cc.Content, iaa =>
                 {
@@ -616,10 +616,10 @@ namespace TransferManager.ViewModels
             {
                 // Read-only open of the LSA FIPS policy key; a missing key or an "Enabled" value
                 // that is not an int lands in the catch and is treated as FIPS off.
-                using (RegistryKey FipsKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Lsa\FipsAlgorithmPolicy", false))
+                using (RegistryKey fipsKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Lsa\FipsAlgorithmPolicy", false))
                 {
-                    if (FipsKey != null)
-                        fipsEnabled = ((int)FipsKey.GetValue("Enabled") != 0);
+                    if (fipsKey != null)
+                        fipsEnabled = ((int)fipsKey.GetValue("Enabled") != 0);
                 }
             }
             catch (Exception)
@@ -722,11 +722,11 @@ namespace TransferManager.ViewModels
         {
             try
             {
-                using (RegistryKey FipsKey = Registry.LocalMachine.OpenSubKey(_policySettingsKeyPath, false))
+                using (RegistryKey settingsKey = Registry.LocalMachine.OpenSubKey(_policySettingsKeyPath, false))
                 {
-                    if (FipsKey != null)
+                    if (settingsKey != null)
                     {
-                        object obj = FipsKey.GetValue(_defaultPolicyPathValueName);
+                        object obj = settingsKey.GetValue(_defaultPolicyPathValueName);
                         if (obj != null && !string.IsNullOrEmpty(obj.ToString()))
                         {
                             return true;
@@ -1027,24 +1027,24 @@ namespace TransferManager.ViewModels
 
             //We need to check if Properties actually has an entry for that key because, if not,
             // and if we try userAccount.Properties[adPropertyKey].value we will always have null
-            PropertyValueCollection properiesEntry = userAccount.Properties[adPropertyKey];
-            if (properiesEntry != null)
+            PropertyValueCollection propertiesEntry = userAccount.Properties[adPropertyKey];
+            if (propertiesEntry != null)
             {
-                object properiesEntryValue = properiesEntry.Value;
+                object propertiesEntryValue = propertiesEntry.Value;
 
-                if (properiesEntryValue != null)
+                if (propertiesEntryValue != null)
                 {
 
                     // A directory property with exactly one value comes back as a bare string
                     // rather than an array, so it is wrapped to give callers one shape.
-                    if (properiesEntryValue is string)
+                    if (propertiesEntryValue is string)
                     {
                         obj = new Object[1];
-                        obj[0] = properiesEntryValue;
+                        obj[0] = propertiesEntryValue;
                     }
                     else
                     {
-                        obj = (Object[])properiesEntryValue;
+                        obj = (Object[])propertiesEntryValue;
                     }
 
                 }
