@@ -43,28 +43,28 @@ namespace TransferManager.Computers.AddedComputers
         }
         public bool AddComputer(string host, SchemeHelper.ConnectionType connectionType)
         {
-            AddedComputerDiscovery aC;
+            AddedComputerDiscovery addedComputer;
             lock (_addedComputers)
             {
                 // Get takes the same lock again; C# monitors are reentrant, so this nested call
                 // does not deadlock.
-                aC = Get(host);
-                if (aC == null)
+                addedComputer = Get(host);
+                if (addedComputer == null)
                 {
-                    aC=new AddedComputerDiscovery(host, connectionType, _pcmoverWcf);
+                    addedComputer = new AddedComputerDiscovery(host, connectionType, _pcmoverWcf);
                     // An invalid entry is neither allowed on the service nor stored, so the caller
                     // sees false and nothing changes.
-                    if (!aC.IsValid)
+                    if (!addedComputer.IsValid)
                     {
                         return false;
                     }
                     _pcmoverWcf.AllowHost(host);
-                    _addedComputers.Add(aC);
+                    _addedComputers.Add(addedComputer);
                 }
             }
             // Runs outside the lock, and also for a host that was already present, so adding a
             // duplicate re-adds its loader endpoints and still returns true.
-            aC.AddLoaderEndpoints();
+            addedComputer.AddLoaderEndpoints();
             return true;
         }
 
@@ -96,18 +96,18 @@ namespace TransferManager.Computers.AddedComputers
 
         public void RemoveComputer(string host)
         {
-            AddedComputerDiscovery aC;
+            AddedComputerDiscovery addedComputer;
             lock (_addedComputers)
             {
-                aC = Get(host);
-                if ( aC==null)
+                addedComputer = Get(host);
+                if ( addedComputer==null)
                 {
                     return;
                 }
-                _addedComputers.Remove(aC);
+                _addedComputers.Remove(addedComputer);
             }
             // Disposed only after leaving the lock, so slow teardown does not block other callers.
-            aC.Dispose();
+            addedComputer.Dispose();
         }
         private void RefreshAll()
         {

@@ -82,7 +82,7 @@ namespace TransferManager.Computers.AddedComputers
             }
             else // PCmover transfer
             {
-                var factories = new ServiceBindingFactories_Framework(); ;
+                var factories = new ServiceBindingFactories_Framework();
 
                 var netTcpBinding = typeof(NetTcpBinding);
                 _loaderServiceEndpoint = GetEndpointAddress(PcmoverEndpointType.LoaderService, new PcmoverLoaderServiceEndpoint(factories), netTcpBinding);
