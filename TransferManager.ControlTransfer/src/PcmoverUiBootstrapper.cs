@@ -37,12 +37,12 @@ namespace TransferManager.ControlTransfer
 
         readonly IUnityContainer _originalContainer;
         private readonly string _name;
-        private readonly WizardParameters _p;
+        private readonly WizardParameters _parameters;
         private readonly PcmMonitor _mon;
 
         private readonly IRegion _pcmoverUiRegion;
 
-        private Elretra.Tools.Helpers.LlTraceSource _ts;
+        private LlTraceSource _ts;
 
 
         /// <summary>
@@ -52,11 +52,11 @@ namespace TransferManager.ControlTransfer
         private static int _count;
         private Action<IUnityContainer> _callback;
 
-        public PcmoverUiBootstrapper(IUnityContainer originalContainer, WizardParameters p, string name, PcmMonitor mon, Action<IUnityContainer> callback)
+        public PcmoverUiBootstrapper(IUnityContainer originalContainer, WizardParameters parameters, string name, PcmMonitor mon, Action<IUnityContainer> callback)
             {
             _originalContainer = originalContainer;
             _name = name;
-            _p = p;
+            _parameters = parameters;
             _mon = mon;
             _callback = callback;
 
@@ -68,8 +68,8 @@ namespace TransferManager.ControlTransfer
             _ts.EnabledSettingName = "PCmoverUILoggingEnabled";
             _ts.PreviousLogFileSettingName = "PCmoverUIPreviousLogFile";
 
-            // _p.LogFolder must be set before construction; StartUi sets it.
-            _ts.InitLogging(Path.Combine(_p.LogFolder, $"PcmoverUi{_count++}.log"), null);
+            // _parameters.LogFolder must be set before construction; StartUi sets it.
+            _ts.InitLogging(Path.Combine(_parameters.LogFolder, $"PcmoverUi{_count++}.log"), null);
 
             _ts.TraceInformation("Transfer Manager Build " + FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
             _ts.TraceInformation(_name);
@@ -89,8 +89,8 @@ namespace TransferManager.ControlTransfer
             RegionManagerToContainerMap.Current.Add(Container.Resolve<IRegionManager>(), Container);
 
             Container.RegisterInstance(_ts);
-            Container.RegisterInstance(_p);
-            Container.RegisterInstance<IEngineParameters>(_p);
+            Container.RegisterInstance(_parameters);
+            Container.RegisterInstance<IEngineParameters>(_parameters);
 
             // The callback runs once, after the trace source and parameters are registered.
             _callback?.Invoke(Container);
@@ -136,7 +136,7 @@ namespace TransferManager.ControlTransfer
 
             // Script-type addresses use the script module and all others use WCF. It is resolved
             // from the console container and registered into the child.
-            if (_p.PcmoverServiceAddress.Uri.IsScriptConnectionType())
+            if (_parameters.PcmoverServiceAddress.Uri.IsScriptConnectionType())
                 {
                 clientLiveModule = _originalContainer.Resolve<IClientEngineScrModule>();
                 }
@@ -156,7 +156,7 @@ namespace TransferManager.ControlTransfer
                 {
                 if (!wizardModule.DeferredInitialize(Container))
                     {
-                    string message = string.Format(Resources.ERROR_PolicyLoadError, _p.PolicyInfo.PolicyPath);
+                    string message = string.Format(Resources.ERROR_PolicyLoadError, _parameters.PolicyInfo.PolicyPath);
                     _ts.TraceError(message);
 
                     IEventAggregator ea = _originalContainer.Resolve<IEventAggregator>();

@@ -214,7 +214,7 @@ namespace TransferManager.ControlTransfer.ViewModels
             // otherwise null.
             IDictionary env = mon.ThisMachineInfo?.EnvironmentVariables;
 
-            WizardParameters p = new WizardParameters
+            return new WizardParameters
                 {
                 CompactUI = true,
                 PcmoverServiceAddress = address,
@@ -226,8 +226,6 @@ namespace TransferManager.ControlTransfer.ViewModels
                 ServiceEnvironment = env == null ? null : new EnvLookup(env),
                 ConnectionId = TransferId,
                 };
-
-            return p;
             }
 
 
