@@ -1,9 +1,9 @@
 // Stand-in for the migration engine, PcmoverEngine.exe: the program that the loader service starts.
 // It takes the loader's command line ("<path>" <stop event> <notify event> <loader pid> <token>
 // <scheme>), serves the engine's query, monitor and control contracts on their endpoints over
-// net.tcp, each client session on its own MockPcmoverControl (027) over one shared
-// MockPcmoverService, sets the notify event once it serves, and ends when the stop event is set.
-// Started by hand (no arguments) it serves until it is killed.
+// net.tcp, each client session on its own MockPcmoverControl (TransferManager.MockServices) over
+// one shared MockPcmoverService, sets the notify event once it serves, and ends when the stop event
+// is set. Started by hand (no arguments) it serves until it is killed.
 using System;
 using System.Diagnostics;
 using System.ServiceModel;
