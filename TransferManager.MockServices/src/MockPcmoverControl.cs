@@ -441,9 +441,9 @@ namespace TransferManager.MockServices
 
             // The name stands as written; the value is 10^12 bytes, so the single C: drive reports
             // 2,000,000,000,000 total bytes and 1,000,000,000,000 free.
-            const ulong trilobyte = 1000000000000;
+            const ulong terabyte = 1000000000000;
             return new List<DriveSpaceData>
-                {new DriveSpaceData {Drive = @"C:\", TotalBytes = 2*trilobyte, FreeBytes = trilobyte}};
+                {new DriveSpaceData {Drive = @"C:\", TotalBytes = 2*terabyte, FreeBytes = terabyte}};
         }
 
         public MachineDriveInfo MachineGetDriveInfo(int machineHandle)
@@ -647,7 +647,7 @@ namespace TransferManager.MockServices
                 return false;
             // The activity is stopped before it is removed from the collection. Monitors hear of
             // the deletion only if the removal succeeds.
-            activity.stop();
+            activity.Stop();
             if (!Service.Activities.Delete(activityHandle))
                 return false;
             Service.NotifyActivityChanged(activity, MonitorChangeType.Deleted);

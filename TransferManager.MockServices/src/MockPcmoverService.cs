@@ -199,7 +199,7 @@ namespace TransferManager.MockServices
         /// </summary>
         public void FreePcmoverObjects()
         {
-            Activities.CallForEach(a => a.stop());
+            Activities.CallForEach(a => a.Stop());
             Activities.Clear();
             Tasks.Clear();
             TransferMethods.Clear();

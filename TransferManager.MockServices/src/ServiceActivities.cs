@@ -40,7 +40,7 @@ namespace TransferManager.MockServices
         /// <summary>
         /// Stops an active activity, which then ends as failed.
         /// </summary>
-        public void stop()
+        public void Stop()
         {
             _stop?.Cancel();
         }
