@@ -179,11 +179,11 @@ namespace TransferManager.PcmMonitors.Computers
         public DelegateCommand RebootCommand { get; }
         private async void RebootExecute()
         {
-            var io = await Monitor.RebootAsync();
+            var result = await Monitor.RebootAsync();
             // A successful reboot request shows nothing. Any other result is shown in a dialog
             // using its string form.
-            if (io.Result == IssueCommandsResult.Success) return;
-            await WPFMessageBox.ShowDialogAsync(_container, _eventAggregator, $"Reboot error: {io}");
+            if (result.Result == IssueCommandsResult.Success) return;
+            await WPFMessageBox.ShowDialogAsync(_container, _eventAggregator, $"Reboot error: {result}");
         }
         #endregion
         #region RebootRequired
