@@ -32,7 +32,7 @@ namespace TransferManager.Script.ViewModels
             }
         }
 
-        public IntelEMA.ScriptReturnedData ScriptResult
+        public ScriptReturnedData ScriptResult
         {
             get => _ScriptResult; private set => SetProperty(ref _ScriptResult, value);
         }
@@ -104,7 +104,7 @@ namespace TransferManager.Script.ViewModels
         readonly IUnityContainer _container;
         ScriptData _ScriptData;
         private string _ScriptCommand;
-        private IntelEMA.ScriptReturnedData _ScriptResult;
+        private ScriptReturnedData _ScriptResult;
         private string _ErrorMessage;
         private bool _ShowErrorMessage;
     }
