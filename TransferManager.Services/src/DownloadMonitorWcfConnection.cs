@@ -19,7 +19,7 @@ namespace TransferManager.Services
         public IDownloadMonitor MonitorInterface => _proxy;
         public IDownloadQuery QueryInterface => _proxy;
 
-        public DownloadMonitorWcfConnection(System.ServiceModel.EndpointAddress endpointAddress,
+        public DownloadMonitorWcfConnection(EndpointAddress endpointAddress,
             IDownloadMonitorCallback callback, LlTraceSource ts) : base(ts)
         {
             // With no callback the duplex client cannot be built, so the connection stays closed

@@ -23,18 +23,18 @@ namespace TransferManager.Services
             IDownloadControlCallback controlCallback, LlTraceSource ts) : base(ts)
         {
             HostName = "";
-            var u = endpointAddress?.Uri;
+            var uri = endpointAddress?.Uri;
             // A null address or URI leaves the connection closed with an empty HostName and no
             // LastException.
-            if (u == null)
+            if (uri == null)
                 return;
             try
             {
-                Ts.TraceInformation($"Creating Download script connection to {u}");
-                HostName = u.Host;
-                _proxy = new DownloadControlScriptClient(u, monitorCallback, controlCallback, Ts);
+                Ts.TraceInformation($"Creating Download script connection to {uri}");
+                HostName = uri.Host;
+                _proxy = new DownloadControlScriptClient(uri, monitorCallback, controlCallback, Ts);
                 _proxy.Open();
-                Ts.TraceInformation($"Created Download connection");
+                Ts.TraceInformation("Created Download connection");
             }
             catch (Exception e)
             {

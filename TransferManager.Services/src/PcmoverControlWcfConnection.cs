@@ -49,7 +49,7 @@ namespace TransferManager.Services
                     _proxy.ClientCredentials.Windows.AllowedImpersonationLevel =
                         TokenImpersonationLevel.Delegation;
                     _proxy.Open();
-                    Ts.TraceInformation($"Created control connection");
+                    Ts.TraceInformation("Created control connection");
                     return;
                 }
 

@@ -19,7 +19,7 @@ namespace TransferManager.Services
         public IPcmoverQuery QueryInterface => _proxy;
         public IPcmoverMonitor MonitorInterface => _proxy;
 
-        public PcmoverMonitorWcfConnection(System.ServiceModel.EndpointAddress endpointAddress, IPcmoverMonitorCallback callback,
+        public PcmoverMonitorWcfConnection(EndpointAddress endpointAddress, IPcmoverMonitorCallback callback,
             LlTraceSource ts) : base(ts)
         {
             // No callback means no duplex client can be built, so the connection stays closed

@@ -24,20 +24,20 @@ namespace TransferManager.Services
             IPcmoverControlCallback controlCallback, LlTraceSource ts) : base(ts)
         {
             HostName = "";
-            var u = endpointAddress?.Uri;
+            var uri = endpointAddress?.Uri;
             // A null address or URI leaves the connection closed with an empty HostName and no
             // LastException.
-            if (u == null)
+            if (uri == null)
                 return;
             try
             {
-                Ts.TraceInformation($"Creating PCmover script connection to {u}");
-                HostName = u.Host;
+                Ts.TraceInformation($"Creating PCmover script connection to {uri}");
+                HostName = uri.Host;
                 // The client engine argument is passed as null; the cast picks the constructor
                 // overload.
-                _proxy = new PcmoverControlScriptClient(u, (IPcmoverClientEngine)null, monitorCallback, controlCallback, Ts);
+                _proxy = new PcmoverControlScriptClient(uri, (IPcmoverClientEngine)null, monitorCallback, controlCallback, Ts);
                 _proxy.Open();
-                Ts.TraceInformation($"Created PCmover connection");
+                Ts.TraceInformation("Created PCmover connection");
             }
             catch (Exception e)
             {

@@ -37,7 +37,7 @@ namespace TransferManager.Services
                 _proxy = new UnifiedScriptClient(uri, callback, Ts);
                 _proxy.Open();
 
-                Ts?.TraceInformation($"Created Unified connection");
+                Ts?.TraceInformation("Created Unified connection");
 
             }
             catch (Exception e)
