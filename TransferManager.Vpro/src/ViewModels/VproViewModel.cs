@@ -447,22 +447,22 @@ namespace TransferManager.Vpro.ViewModels
             ComputerViewModel computer = FindComputer(computerID);
             if (computer == null)
                 return;
-            IntelEMA.InstallState InstallState;
+            IntelEMA.InstallState installState;
             try
             {
-                InstallState = await EMAdata.emapi.GetInstallStateAsync(computer.EndPointData);
+                installState = await EMAdata.emapi.GetInstallStateAsync(computer.EndPointData);
             }
             catch(Exception ex)
             {
                 // Any failure from the server call is shown as the Error state and the computer is
                 // marked not installable.
-                InstallState = IntelEMA.InstallState.Error;
+                installState = IntelEMA.InstallState.Error;
                 Ts.TraceException(ex, "OnGetInstallStateAsync");
             }
 
-            computer.CurrentInstallState = InstallStateToString(InstallState);
+            computer.CurrentInstallState = InstallStateToString(installState);
             // Only a NotInstalled result enables installing.
-            computer.IsInstallable = InstallState == IntelEMA.InstallState.NotInstalled;
+            computer.IsInstallable = installState == IntelEMA.InstallState.NotInstalled;
         }
 
         /// <summary>
@@ -601,9 +601,9 @@ namespace TransferManager.Vpro.ViewModels
                 bool amConnected = endpoint.IsConnected.GetValueOrDefault() || endpoint.IsCiraConnected.GetValueOrDefault();
                 if (amConnected)
                 {
-                    IntelEMA.InstallState InstallState = IntelEMA.InstallState.Unknown;
+                    IntelEMA.InstallState installState = IntelEMA.InstallState.Unknown;
                     computerViewModel.CurrentInstallState = Resources.InstallStateUnknown;
-                    computerViewModel.IsInstallable = (InstallState == IntelEMA.InstallState.NotInstalled);
+                    computerViewModel.IsInstallable = (installState == IntelEMA.InstallState.NotInstalled);
                     // A missing power state is replaced by 10 for display.
                     computerViewModel.PowerStateIndex = endpoint.PowerState ?? 10;
                 }

@@ -12,7 +12,7 @@ namespace TransferManager.Vpro.Views
         {
             InitializeComponent();
             DataContext = viewModel;
-            if (config.UseScript == false)
+            if (!config.UseScript)
             {
                 // Index 4 is the fifth column, "Script", in the XAML; reordering or adding columns
                 // before it would remove the wrong one.
