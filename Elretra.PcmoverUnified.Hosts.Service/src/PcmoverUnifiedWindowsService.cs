@@ -9,8 +9,8 @@ namespace Elretra.PcmoverUnified.Hosts.Service
     using System.Threading.Tasks;
 
     /// <summary>
-    /// Windows service hosting the migration engine's WCF endpoint; OnStart and OnStop are guarded
-    /// by whether _host is set, so repeated calls do nothing.
+    /// Windows service hosting the unified service's WCF endpoint; OnStart and OnStop are guarded by
+    /// whether _host is set, so repeated calls do nothing.
     /// </summary>
     internal class PcmoverUnifiedWindowsService : ServiceBase
     {
